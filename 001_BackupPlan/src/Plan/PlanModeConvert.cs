@@ -1,0 +1,181 @@
+using System;
+using System.Windows.Data;
+
+namespace BackupPlan.Plan
+{
+    /// <summary>
+    /// Binds a radio button to an int mode: checked when the value equals the ConverterParameter,
+    /// and checking it writes that parameter back.
+    /// </summary>
+    public class PlanModeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null || parameter == null)
+            {
+                return false;
+            }
+            else
+            {
+                // The value must be a boxed int or the cast throws; the parameter may be a string
+                // from XAML, hence Convert.ToInt32.
+                int intValue = (int)value;
+                int intParameter = System.Convert.ToInt32(parameter);
+                return (intValue == intParameter);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null || parameter == null)
+            {
+                return 0;
+            }
+            else
+            {
+                // An unchecked button writes 0, so every button in a group sends 0 as it clears
+                // and only the checked one's parameter should be final.
+                bool boolValue = (bool)value;
+                if (boolValue == true)
+                {
+                    // Returns the parameter unchanged, so a string given in XAML goes back as a
+                    // string and not as an int.
+                    return parameter;
+                }
+                else
+                {
+                    return 0;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Works the same as PlanModeConverter, applied to the FTP mode value.
+    /// </summary>
+    public class FtpModeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null || parameter == null)
+            {
+                return false;
+            }
+            else
+            {
+                int intValue = (int)value;
+                int intParameter = System.Convert.ToInt32(parameter);
+                return (intValue == intParameter);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null || parameter == null)
+            {
+                return 0;
+            }
+            else
+            {
+                bool boolValue = (bool)value;
+                if (boolValue == true)
+                {
+                    return parameter;
+                }
+                else
+                {
+                    return 0;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Maps stored schedule codes 0, 2, 3, 4, 5 to window indexes 0, 1, 3, 2, 4; any other stored
+    /// code shows as 0.
+    /// </summary>
+    public class ScheduleTypeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return 0;
+            }
+            else
+            {
+                // UImode (0..4)
+                // 0: (Un)Once      ==> Setting Data: 0: (UN)Once
+                // 1: Hour          ==> Setting Data: 2: Hourly
+                // 2: Daily         ==> Setting Data: 4: Daily
+                // 3: Weekly        ==> Setting Data: 3: Weekly
+                // 4: Monthly       ==> Setting Data: 5: Monthly
+
+                // Schedule --> PlanWindow
+                // 0: (UN)Once      ==> 0: (UN)Once
+                // 2: Hourly        ==> 1: Hour
+                // 3: Weekly        ==> 3: Weekly
+                // 4: Daily         ==> 2: Daily
+                // 5: Monthly       ==> 4: Monthly
+                // Default
+                int intValue = 0;
+                // Daily and Weekly swap places: stored 4 (Daily) shows at index 2 and stored 3
+                // (Weekly) at index 3.
+                switch ((int)value)
+                {
+                    case 0:
+                        intValue = 0;
+                        break;
+                    case 2:
+                        intValue = 1;
+                        break;
+                    case 3:
+                        intValue = 3;
+                        break;
+                    case 4:
+                        intValue = 2;
+                        break;
+                    case 5:
+                        intValue = 4;
+                        break;
+                }
+                return intValue;
+            }
+        }
+
+        /// <summary>
+        /// Reverse of Convert: index 2 stores 4 and index 3 stores 3; an index outside 0 to 4
+        /// stores 0.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return 0;
+            }
+            else
+            {
+                int intValue = 0;
+                switch ((int)value)
+                {
+                    case 0:
+                        intValue = 0;
+                        break;
+                    case 1:
+                        intValue = 2;
+                        break;
+                    case 2:
+                        intValue = 4;
+                        break;
+                    case 3:
+                        intValue = 3;
+                        break;
+                    case 4:
+                        intValue = 5;
+                        break;
+                }
+                return intValue;
+            }
+        }
+    }
+}

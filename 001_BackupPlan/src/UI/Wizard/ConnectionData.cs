@@ -1,0 +1,21 @@
+using ASTUIExtendAPI;
+using ASTUIExtendAPI.MVVM.Wizards;
+using ASTUIExtendAPI.MVVM.ViewModels;
+using ASTUIExtendAPI.Commands;
+
+namespace BackupPlan.UI.Wizard
+{
+    /// <summary>
+    /// Holds a remote name and a local name; both start null.
+    /// </summary>
+    public class ConnectionData
+    {
+
+        public string remoteName { get; set; }
+        public string localName { get; set; }
+
+        public ConnectionData()
+        {
+        }
+    }
+}
