@@ -9,7 +9,6 @@ using BackupPlan.UI.Wizard;
 using ASTUIWidget.Wizards;
 using ASTUIWidget.Dialogs;
 using System.Diagnostics;
-using NasScanManager;
 using ASTUIExtendAPI.Controls;
 using BackupPlan.UI.Dialog;
 using ASTUIExtendAPI.MVVM.ViewModels;
@@ -175,7 +174,7 @@ namespace BackupPlan
             {
                 plan.CommandAction = On_Plan_Command_Action;
 
-                if (plan.Mode == (int)PlanVM.PlanMode.SCHEDULE)
+                if (plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                 {
                     _taskCtrl.RunPlan(plan);
                 }
@@ -218,14 +217,14 @@ namespace BackupPlan
 
             switch (plan.PlanState)
             {
-                case (int)PlanVM.State.READY:
-                case (int)PlanVM.State.ERR:
-                case (int)PlanVM.State.SUCCESS:
-                case (int)PlanVM.State.CANCEL:
+                case (int)CommDef.ID_PLAN_STATE.NULL:
+                case (int)CommDef.ID_PLAN_STATE.ERROR:
+                case (int)CommDef.ID_PLAN_STATE.COMPLETED:
+                case (int)CommDef.ID_PLAN_STATE.STOP:
                     {
                         // A scheduled plan is run out of turn here, not re-registered; manual
                         // plans go through RunPlan.
-                        if (plan.Mode == (int)PlanVM.PlanMode.SCHEDULE)
+                        if (plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                         {
                             _taskCtrl.RunSchedulePlanRightNow(plan);
                         }
@@ -235,18 +234,18 @@ namespace BackupPlan
                         }                
                     }
                     break;
-                case (int)PlanVM.State.BUSY:
-                case (int)PlanVM.State.PAUSE:
-                case (int)PlanVM.State.SYNC:
+                case (int)CommDef.ID_PLAN_STATE.BACKUP:
+                case (int)CommDef.ID_PLAN_STATE.WAIT:
+                case (int)CommDef.ID_PLAN_STATE.SYNC:
                     {
                         // The state is set to CANCEL before StopPlan, so the grid shows the stop
                         // at once.
-                        plan.PlanState = (int)PlanVM.State.CANCEL;
+                        plan.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                         _taskCtrl.StopPlan(plan);
                     }
                     break;
                 default:
-                    plan.PlanState = (int)PlanVM.State.CANCEL;
+                    plan.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                     _taskCtrl.StopPlan(plan);        
                    break;
             }
@@ -298,7 +297,7 @@ namespace BackupPlan
                             LogCtrl.Log.WriteEditPlanMessage(SelectedPlan.PlanName);
                             LogCtrl.Log.WriteSchedShutdownSettingMessage(SelectedPlan);
 
-                            if (SelectedPlan.Mode == (int)PlanVM.PlanMode.SCHEDULE)
+                            if (SelectedPlan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                             {
                                 // The old schedule is closed before the edited plan is run again,
                                 // so two schedules never exist for one plan.
@@ -329,7 +328,7 @@ namespace BackupPlan
                             RegMethod.DeletePlan(vm);
                             Plans.Remove(vm);
                             LogCtrl.Log.WriteRemovePlanMessage(vm.PlanName);
-                            if (vm.Mode == (int)PlanVM.PlanMode.SCHEDULE)
+                            if (vm.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                             {
                                 _taskCtrl.CloseSchedulePlanRightNow(vm);
                             }
@@ -380,7 +379,7 @@ namespace BackupPlan
 
             PlanVM plan = Plans.First(p => p.PlanName == planName);
             // Only scheduled plans with a shutdown mode above NONE arm the scheduled shutdown.
-            if ((plan.Mode == (int)PlanVM.PlanMode.SCHEDULE) && (plan.ShutdownMode > (int)TaskController.ShutdownType.NONE))
+            if ((plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED) && (plan.ShutdownMode > (int)TaskController.ShutdownType.NONE))
             {
                 _fScheduleShutdownFlag = plan.ShutdownMode;
             }           
@@ -445,7 +444,7 @@ namespace BackupPlan
         /// </summary>
         private void On_Plan_Canceled(string planName, int planMode)
         {
-            if (planMode == (int)PlanVM.PlanMode.SYNC)
+            if (planMode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 LogCtrl.Log.WriteStopSyncPlanMessage(planName);
                 string title = string.Format("{0}:{1}", planName, LanguageControl.Get_String("str_plan_sync_terminate"));
@@ -464,7 +463,7 @@ namespace BackupPlan
         /// </summary>
         private void On_Plan_Failed(string planName, int planMode)
         {
-            if (planMode == (int)PlanVM.PlanMode.SYNC)
+            if (planMode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 LogCtrl.Log.WriteStopSyncPlanMessage(planName);
                 string title = string.Format("{0}:{1}", planName, LanguageControl.Get_String("str_plan_sync_terminate"));
@@ -480,7 +479,7 @@ namespace BackupPlan
 
         private void On_Plan_Started(string planName, int planMode)
         {
-            if (planMode == (int)PlanVM.PlanMode.SYNC)
+            if (planMode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 LogCtrl.Log.WriteStartSyncPlanMessage(planName);
                 string title = string.Format("{0}:{1}", planName, LanguageControl.Get_String("str_plan_sync_start"));
@@ -534,7 +533,7 @@ namespace BackupPlan
                     {
                         _bAutoShutdownFlag = true;
                         LogCtrl.Log.WriteAutoShutdownMessage(plan.PlanName);
-                        if (plan.Mode == (int)PlanVM.PlanMode.SCHEDULE)
+                        if (plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                         {
                             _taskCtrl.RunSchedulePlanRightNow(plan);
                         }
@@ -631,6 +630,22 @@ namespace BackupPlan
 
         private void On_DataGrid_Plan_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+        }
+
+        /// <summary>
+        /// Create and Operation open their menu of commands; the menu takes the button's
+        /// DataContext, the plan collection or the selected plan.
+        /// </summary>
+        private void On_MainBtn_Menu_Click(object sender, RoutedEventArgs e)
+        {
+            Button btn = (Button)sender;
+            if (btn.DataContext == null)
+            {
+                return;
+            }
+            btn.ContextMenu.DataContext = btn.DataContext;
+            btn.ContextMenu.PlacementTarget = btn;
+            btn.ContextMenu.IsOpen = true;
         }
         
         /// <summary>

@@ -12,6 +12,12 @@ using System.ComponentModel;
 
 namespace LiveUpdate
 {
+    public enum DownloadVMResult
+    {
+        Success,
+        Fail
+    }
+
     public class DownloadVM : ViewModelBase
     {
         #region ============ Defines ============

@@ -66,6 +66,15 @@ namespace BackupPlan.Common
             STOP = 2
         }
 
+        /// <summary>
+        /// Retry_Type of a plan: a number of retries, or retries for a number of minutes.
+        /// </summary>
+        public enum ID_BACKUP_MISSION_RETRY
+        {
+            MISSION_RETRY_BY_TIME = 0,
+            MISSION_RETRY_BY_TIME_SLICE = 1
+        }
+
         public enum ID_SCHEDULED_SHUTDOWN_MODE
         {
             NONE = 0,

@@ -1,7 +1,6 @@
 using System;
 using Utility;
 using BackupPlan.Plan;
-using ASTUILibrary.Misc;
 
 namespace BackupPlan.Common
 {
@@ -129,16 +128,16 @@ namespace BackupPlan.Common
         /// <param name="plan"></param>
         public void WriteSchedShutdownSettingMessage(PlanVM plan)
         {
-            if (plan.Mode == PlanMode.BACKUP)
+            if (plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
             {
-                if (plan.ShutdownMode == ShutdownMode.Schedule)
+                if (plan.ShutdownMode == (int)CommDef.ID_SCHEDULED_SHUTDOWN_MODE.SHUTDOWN)
                 {
                     // The mode string is placed into the localized template, so that template
                     // needs a {0} slot.
                     string schedShutdownStr = string.Format(LanguageControl.Get_String("str_log_shutdown_mode_message"), LanguageControl.Get_String("str_shutdown_sched"));
                     WriteMessage(MessageType.MSG, string.Format("{0} : {1}", plan.PlanName, schedShutdownStr));
                 }
-                else if (plan.ShutdownMode == ShutdownMode.ChangeStatus)
+                else if (plan.ShutdownMode == (int)CommDef.ID_SCHEDULED_SHUTDOWN_MODE.SHUTDOWN_IF_NO_SYNC)
                 {
                     string changeStat = string.Format(LanguageControl.Get_String("str_log_shutdown_mode_message"), LanguageControl.Get_String("str_shutdown_no_sync"));
                     WriteMessage(MessageType.MSG, string.Format("{0} : {1}", plan.PlanName, changeStat));

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Windows;
 using System.Drawing;
 using System.IO;
-using BackupPlan.UI.Forms;
 
 namespace BackupPlan.Common
 {

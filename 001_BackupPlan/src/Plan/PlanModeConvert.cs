@@ -105,22 +105,22 @@ namespace BackupPlan.Plan
             else
             {
                 // UImode (0..4)
-                // 0: (Un)Once      ==> Setting Data: 0: (UN)Once
-                // 1: Hour          ==> Setting Data: 2: Hourly
-                // 2: Daily         ==> Setting Data: 4: Daily
-                // 3: Weekly        ==> Setting Data: 3: Weekly
-                // 4: Monthly       ==> Setting Data: 5: Monthly
+                // 0: Once             ==> Setting Data: 0: ONCE
+                // 1: Daily            ==> Setting Data: 2: DAILY
+                // 2: Weekly           ==> Setting Data: 4: WEEKLY
+                // 3: Monthly          ==> Setting Data: 3: MONTHLY
+                // 4: At program start ==> Setting Data: 5: PROGRAM_START
 
                 // Schedule --> PlanWindow
-                // 0: (UN)Once      ==> 0: (UN)Once
-                // 2: Hourly        ==> 1: Hour
-                // 3: Weekly        ==> 3: Weekly
-                // 4: Daily         ==> 2: Daily
-                // 5: Monthly       ==> 4: Monthly
+                // 0: ONCE          ==> 0: Once
+                // 2: DAILY         ==> 1: Daily
+                // 3: MONTHLY       ==> 3: Monthly
+                // 4: WEEKLY        ==> 2: Weekly
+                // 5: PROGRAM_START ==> 4: At program start
                 // Default
                 int intValue = 0;
-                // Daily and Weekly swap places: stored 4 (Daily) shows at index 2 and stored 3
-                // (Weekly) at index 3.
+                // Weekly and Monthly swap places: stored 4 (WEEKLY) shows at index 2 and stored 3
+                // (MONTHLY) at index 3.
                 switch ((int)value)
                 {
                     case 0:

@@ -71,6 +71,7 @@ namespace BackupPlan.Plan
             RestoreFileList = new ObservableCollection<string>();
             RestoreFolderList = new ObservableCollection<string>();
             ErrorMsgCollection = new ObservableCollection<string>();
+            UndoneFileCollection = new ObservableCollection<string>();
             _lastBackupTime = _nasName = _shareFolder = _ip = _mac = _userName = _passWord = _restoreDesFolder = "";
             // Defaults for a new plan: port 21, three retries, and 60 for each retry timing value.
             _port = 21;
@@ -563,6 +564,11 @@ namespace BackupPlan.Plan
         }
 
         public ObservableCollection<string> ErrorMsgCollection { get; set; }
+
+        /// <summary>
+        /// Files that failed in the last run.
+        /// </summary>
+        public ObservableCollection<string> UndoneFileCollection { get; set; }
         #endregion
 
         #region Function

@@ -15,9 +15,10 @@ namespace BackupPlan.Plan {
         public delegate void DelegateTaskStartedMethod(string planName, int planMode);
 
         public enum ShutdownType {
-            SCHEDULED = 0,
-            SCHEDULED_NO_SYNC = 1,
-            AUTOSHUTDOWN = 2
+            NONE = 0,
+            SCHEDULED = 1,
+            SCHEDULED_NO_SYNC = 2,
+            AUTOSHUTDOWN = 3
         }
 
         private List<TaskHandler> _taskList = new List<TaskHandler>();

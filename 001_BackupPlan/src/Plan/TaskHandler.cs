@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Timers;
 using System.Diagnostics;
-using BackupPlan.Common.LogCtrl;
+using static BackupPlan.Common.LogCtrl;
 using BackupPlan.Common;
 using BackupPlan.RegOperation;
 using BackupPlan.IO;
@@ -127,18 +127,18 @@ namespace BackupPlan.Plan
             // handler twice.
             switch (_planVM.Mode)
             {
-                case (int)CommDef.ID_BACKUP_MODE.ONCE_MODE:
+                case (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_BACKUP_ONCE:
                     _bwPlanProcessor.DoWork += Do_Backup_Once_Task;
                     _bwPlanProcessor.RunWorkerCompleted += Backup_Once_TaskCompleted;
                     break;
-                case (int)CommDef.ID_BACKUP_MODE.SCHEDULED_MODE:
+                case (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED:
                     _bwPlanProcessor.DoWork += Do_Schedulde_Task;
                     _bwPlanProcessor.RunWorkerCompleted += Schedule_TaskCompleted;
                     break;
-                case (int)CommDef.ID_BACKUP_MODE.SYNC_MODE:
+                case (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS:
                     _bwPlanProcessor.DoWork += Do_Sync_Task;
                     _bwPlanProcessor.RunWorkerCompleted += Sync_TaskCompleted;
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MONITORING;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.WAIT;
                     break;
             }
             _bwPlanProcessor.RunWorkerAsync();
@@ -152,7 +152,7 @@ namespace BackupPlan.Plan
             // _fileIO is assigned only in InitIO, on the worker thread. Until that runs, this line
             // throws NullReferenceException.
             _fileIO.CancelFlag = true;
-            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.SYNC_MODE)
+            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 // This wakes the sync loop from WaitOne so it can see CancelFlag and exit.
                 _autoEventSync.Set();
@@ -211,15 +211,16 @@ namespace BackupPlan.Plan
             List<String> desFileList = new List<String>();
             List<String> desDirList = new List<String>();
             OnTaskStart(this);
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CALC_SPACE;
+            _planVM.UndoneFileCollection.Clear();
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.INITIALIZING;
             // This is always true when called from Do_Sync_Task too, because sync mode calls
             // InitIO itself and then this method, so the login step runs a second time in sync
             // mode only when the mode is not SYNC.
-            if (_planVM.Mode != (int)CommDef.ID_BACKUP_MODE.SYNC_MODE)
+            if (_planVM.Mode != (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 if (!InitIO())
                 {
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                     _bTaskFailed = true;
                     LogCtrl.Log.WriteLoginFailMessage(_planVM.PlanName, _planVM.IP);
                     return;
@@ -229,7 +230,7 @@ namespace BackupPlan.Plan
                 _planVM.LastBackupTimeStructure = _planVM.StartRunningTimeStructure = DateTime.Now;
                 RegMethod.SavePlan(_planVM);
             }
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_SCANNING;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.SCANNING;
             System.Diagnostics.Stopwatch timeWatch = new System.Diagnostics.Stopwatch();
             timeWatch.Start();
             #region Pre-process scan files and dirs
@@ -315,13 +316,13 @@ namespace BackupPlan.Plan
             {
                 return;
             }
-            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.SYNC_MODE)
+            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MONITOR_SYNCING;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.SYNC;
             }
             else
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MID_STATUS;// after calculate size,run original state
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.BACKUP;// after calculate size,run original state
             }
             #region Pre-process desFolders
             foreach (String srcFolderPath in srcDirList)
@@ -371,6 +372,7 @@ namespace BackupPlan.Plan
                     else if (ret == false)
                     {
                         _failCount++;
+                        _planVM.UndoneFileCollection.Add(srcFileList[fileCnt]);
                     }
                 }
             }
@@ -398,19 +400,19 @@ namespace BackupPlan.Plan
             // and it must be reported as a failure, not a cancel.
             if (this._bTaskFailed == true)
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                 OnTaskFailed(this);
             }
             else if (_fileIO.CancelFlag)
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                 OnTaskCanceled(this);
             }
             else
             {
                 if (FailCount > 0)
                 {
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_COMPLETECHECK;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.ERROR;
                     _planVM.ErrorMsgCollection.Clear();
                     foreach (Exception ex in this.ErrorExceptionList)
                     {
@@ -420,7 +422,7 @@ namespace BackupPlan.Plan
                 }
                 else
                 {
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_COMPLETE;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.COMPLETED;
                     OnTaskCompleted(this);
                 }
             }
@@ -445,7 +447,7 @@ namespace BackupPlan.Plan
             SyncWatcher syncEventList = new SyncWatcher(On_FileChanged, 500, 500);
             syncEventList.OnWatcherError = On_FileMonitor_Error;
             syncEventList.Start(_planVM.SrcFolderList.ToList<String>());
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MONITOR_SYNCING;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.SYNC;
             // A full pass first brings the target in line with the source before incremental
             // events are handled.
             Do_Backup_Once_Task(null, null);
@@ -463,7 +465,7 @@ namespace BackupPlan.Plan
                 _lockSyncTasksQueue.ExitReadLock();
                 if (queueSize == 0)
                 {
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MONITORING;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.WAIT;
                     // The event is auto-reset and Set after each enqueue. An event that arrives
                     // between the count check and WaitOne leaves the event signalled, so the wait
                     // returns at once.
@@ -525,7 +527,7 @@ namespace BackupPlan.Plan
                     }
                     #endregion check filter
                     string desPath = "";
-                    _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MONITOR_SYNCING;
+                    _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.SYNC;
                     switch (curEvent.ChangeType)
                     {
                         case WatcherChangeTypes.Created:
@@ -626,7 +628,7 @@ namespace BackupPlan.Plan
             // the state as it is.
             if (_fileIO.CancelFlag)
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                 _fileIO.Logout();
                 OnTaskCanceled(this);
             }
@@ -642,7 +644,7 @@ namespace BackupPlan.Plan
         {
             // Mirror deletion runs only for sync plans with IsSyncDel set, and is skipped once a
             // cancel is requested.
-            if (true == _planVM.IsSyncDel && _planVM.Mode == (int)CommDef.ID_BACKUP_MODE.SYNC_MODE && !_fileIO.CancelFlag)
+            if (true == _planVM.IsSyncDel && _planVM.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS && !_fileIO.CancelFlag)
             {
                 List<String> desPathList = new List<String>();
                 List<String> desFileList = new List<String>();
@@ -722,18 +724,18 @@ namespace BackupPlan.Plan
             _schedMonitorTimer.Enabled = false;
             Do_Backup_Once_Task(null, null);
             // Startup and one-time schedules run once and then close instead of re-arming.
-            if (_planVM.SchedProperty.Rtype == (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_STARTUP ||
-                _planVM.SchedProperty.Rtype == (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_ONCE)
+            if (_planVM.SchedProperty.Rtype == (int)CommDef.ID_REPEAT_TYPE.PROGRAM_START ||
+                _planVM.SchedProperty.Rtype == (int)CommDef.ID_REPEAT_TYPE.ONCE)
             {
                 _bCloseSchedTask = true;
             }
 
             if (_fileIO.CancelFlag)
             {
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                 return;
             }
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_COMPLETE;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.COMPLETED;
         }
 
         /// <summary>
@@ -772,11 +774,11 @@ namespace BackupPlan.Plan
             {
                 _fileIO.Logout();
             }
-            if (_planVM.PlanState == (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_COMPLETE)
+            if (_planVM.PlanState == (int)CommDef.ID_PLAN_STATE.COMPLETED)
             {
                 OnTaskCompleted(this);
             }
-            else if (_planVM.PlanState == (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED)
+            else if (_planVM.PlanState == (int)CommDef.ID_PLAN_STATE.STOP)
             {
                 OnTaskCanceled(this);
             }
@@ -806,8 +808,9 @@ namespace BackupPlan.Plan
             List<String> srcFileList = new List<String>();
             List<String> srcDirList = new List<String>();
             OnRestoreTaskStart(this);
+            _planVM.UndoneFileCollection.Clear();
             _planVM.StartRunningTimeStructure = DateTime.Now;
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CALC_SPACE;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.INITIALIZING;
             // The login result is ignored here. A failed login sets CancelFlag, which the loops
             // below check.
             InitIO();
@@ -851,7 +854,7 @@ namespace BackupPlan.Plan
             _planVM.ScanFilesCount = srcFileList.Count;
             _planVM.ScanFilesIndex = 0;
             _planVM.ScanStatus = "";
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_SCANNING;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.SCANNING;
             _planVM.TransSentSize = 0;
             _planVM.TransTotalSize = 0;
             foreach (String filePath in srcFileList)
@@ -863,7 +866,7 @@ namespace BackupPlan.Plan
                     return;
                 }
             }
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_MID_STATUS;
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.BACKUP;
             for (int fileCnt = 0; fileCnt < srcFileList.Count; fileCnt++)
             {
                 string desPath = Get_Restore_ToLocal_Path(srcFileList[fileCnt]);
@@ -890,6 +893,7 @@ namespace BackupPlan.Plan
                     else if (ret == false)
                     {
                         _failCount++;
+                        _planVM.UndoneFileCollection.Add(srcFileList[fileCnt]);
                     }
                 }
             }
@@ -906,12 +910,12 @@ namespace BackupPlan.Plan
             if (_fileIO.CancelFlag)
             {
                 OnRestoreTaskCanceled(this);
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
             }
             else
             {
                 OnRestoreTaskCompleted(this);
-                _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_COMPLETE;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.COMPLETED;
             }
             _fileIO.Logout();
         }
@@ -980,6 +984,7 @@ namespace BackupPlan.Plan
                     Exception ex = new Exception(fileEx.Message + filePath);
                     On_IO_ErrorHandle("CalculateUploadTotalSize", ex);
                     ++_failCount;
+                    _planVM.UndoneFileCollection.Add(filePath);
                     continue;
                 }
                 FileInfo curFileInfo = new FileInfo(filePath);
@@ -1016,10 +1021,10 @@ namespace BackupPlan.Plan
             TimeSpan todayTimeSpan = nextTime - today;
             switch (sched.Rtype)
             {
-                case (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_ONCE:
+                case (int)CommDef.ID_REPEAT_TYPE.ONCE:
                     nextTime = new DateTime(sched.Year, sched.Month, sched.Day, sched.Hour, sched.Min, 0);
                     break;
-                case (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_DAILY:
+                case (int)CommDef.ID_REPEAT_TYPE.DAILY:
                     // A time earlier today moves to tomorrow. For example, at 15:00 with a 09:30
                     // schedule, the result is 09:30 tomorrow.
                     if (todayTimeSpan.TotalSeconds < 0)
@@ -1027,7 +1032,7 @@ namespace BackupPlan.Plan
                         nextTime = nextTime.AddDays(1);
                     }
                     break;
-                case (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_MONTHLY:
+                case (int)CommDef.ID_REPEAT_TYPE.MONTHLY:
                     if (todayTimeSpan.TotalSeconds < 0)
                     {
                         nextTime = nextTime.AddDays(1);
@@ -1041,7 +1046,7 @@ namespace BackupPlan.Plan
                         nextMonthDayIndex = nextTime.Day - 1;
                     }
                     break;
-                case (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_WEEKLY:
+                case (int)CommDef.ID_REPEAT_TYPE.WEEKLY:
                     if (todayTimeSpan.TotalSeconds < 0)
                     {
                         nextTime = nextTime.AddDays(1);
@@ -1055,7 +1060,7 @@ namespace BackupPlan.Plan
                         nextWeekIndex = ((int)nextTime.DayOfWeek + 6) % 7;
                     }
                     break;
-                case (int)CommDef.ID_SCHEDULE_REPEAT_TYPE.REPEAT_STARTUP:
+                case (int)CommDef.ID_REPEAT_TYPE.PROGRAM_START:
                     // Startup schedules are due now, which lands inside the timer's (-1, 0] firing
                     // window.
                     nextTime = DateTime.Now;
@@ -1348,8 +1353,8 @@ namespace BackupPlan.Plan
         /// </summary>
         private void On_TransCanceled()
         {
-            _planVM.PlanState = (int)CommDef.ID_BACKUP_STATE.PLAN_STATE_CANCELED;
-            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.SYNC_MODE)
+            _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
+            if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 _autoEventSync.Set();
             }

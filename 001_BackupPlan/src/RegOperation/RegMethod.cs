@@ -3,7 +3,6 @@ using System.Linq;
 using BackupPlan.Common;
 using BackupPlan.Plan;
 using Microsoft.Win32;
-using BackupPlan.Common.SettingCtrl;
 using System.Reflection;
 using ASTComAPI;
 

@@ -36,9 +36,6 @@ namespace BackupPlan.UI
 
         public ObservableCollection<TreeViewVM> Children { get; private set; }
 
-        public enum PathType
-        { Drive, Folder, File };
-
         private class Win32
         {
             public const uint SHGFI_ICON = 0x000000100;              // get icon

@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using BackupPlan.Plan;
 using BackupPlan.Common;
-using ASTUIWidget.MVVM.ViewModels;
 using ASTUIExtendAPI.MVVM.ViewModels;
-using ASTUIExtendAPI.Common;
-using ASTUIExtendAPI.Common.SkinSystem;
 using ASTUIExtendAPI.MVVM;
 using ASTUIExtendAPI.Controls;
 

@@ -5,12 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using BackupPlan.Common;
 using BackupPlan.Plan;
-using BackupPlan.Common.LangCtrl;
-using BackupPlan.Common.SettingCtrl;
-using ASTUIWidget.MVVM.ViewModels;
 using ASTUIExtendAPI.MVVM.ViewModels;
-using ASTUIExtendAPI.Common;
-using ASTUIExtendAPI.Common.SkinSystem;
 using ASTUIExtendAPI.MVVM;
 using ASTUIExtendAPI.Controls;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using ASTUIExtendAPI.Controls;
-using ASTUIExtendAPI.Commands;
 using ASTUIExtendAPI.MVVM.ViewModels;
 
 using BackupPlan.Plan;

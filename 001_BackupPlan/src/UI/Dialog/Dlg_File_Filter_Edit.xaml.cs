@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using ASTUIExtendAPI.Commands;
 using ASTUIExtendAPI.Controls;
 using ASTUIExtendAPI.MVVM.ViewModels;
 

@@ -5,7 +5,7 @@ using ASTUIExtendAPI.Controls;
 using Utility;
 using ASTUIWidget.Dialogs;
 using ASTUIExtendAPI.MVVM.ViewModels;
-using BackupPlan.Common.LogCtrl;
+using static BackupPlan.Common.LogCtrl;
 
 namespace BackupPlan.UI.Dialog
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using ASTUIExtendAPI.Commands;
 using ASTUIExtendAPI.Controls;
 using ASTUIExtendAPI.MVVM.ViewModels;
 using BackupPlan.Plan;

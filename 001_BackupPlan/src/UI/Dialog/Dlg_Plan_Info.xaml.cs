@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ASTUIExtendAPI.Controls;
 using ASTUIExtendAPI.MVVM;
 using System.Windows.Threading;
+using BackupPlan.Common;
 using BackupPlan.Plan;
 using Utility;
 using ASTUIExtendAPI.MVVM.ViewModels;
@@ -71,7 +72,7 @@ namespace BackupPlan.UI.Dialog
         private void On_Timer_Refresh_PlanRunTime(object sender, EventArgs e)
         {
             // The times are reset to the null-state string whenever the plan is not running.
-            if (_plan.PlanState == (int)RunningState.Running)
+            if (_plan.PlanState == (int)CommDef.ID_PLAN_STATE.BACKUP)
             {
                 TimeSpan totalRunTime = DateTime.Now - _plan.StartRunningTimeStructure;
                 TXT_TimeElapsed.Text = FormatTimeSpan(totalRunTime);

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ASTUIExtendAPI.Controls;
 using Utility;
 using BackupPlan.Common;
-using BackupPlan.Common.SettingCtrl;
 using ASTUIExtendAPI.MVVM.ViewModels;
 
 namespace BackupPlan.UI.Dialog

@@ -19,9 +19,6 @@ namespace BackupPlan.UI.ViewModel
     /// </summary>
     public class FileDataGridVM : ViewModelBase
     {
-        public enum PathType
-        { Drive, Folder, File };
-
         /// <summary>
         /// Shell and user32 imports used to fetch and release icon handles.
         /// </summary>

@@ -1,7 +1,4 @@
-using ASTUIExtendAPI;
-using ASTUIExtendAPI.MVVM.Wizards;
 using ASTUIExtendAPI.MVVM.ViewModels;
-using ASTUIExtendAPI.Commands;
 
 namespace BackupPlan.UI.Wizard
 {

@@ -118,7 +118,7 @@ namespace BackupPlan.UI.Wizard
                 FileDataGridVM fFileInfo = new FileDataGridVM();
                 fFileInfo.FullPath = selItem.FullPath + "/" + _folder;
                 fFileInfo.Name = _folder;
-                fFileInfo.Type = FileDataGridVM.PathType.Folder;
+                fFileInfo.Type = PathType.Folder;
                 fFileInfo.FileSize = null;
                 DG_FileList.Items.Add(fFileInfo);
             }
@@ -131,7 +131,7 @@ namespace BackupPlan.UI.Wizard
                 FileDataGridVM fFileInfo = new FileDataGridVM();
                 fFileInfo.FullPath = selItem.FullPath + "/" + _file;
                 fFileInfo.Name = _file;
-                fFileInfo.Type = FileDataGridVM.PathType.File;
+                fFileInfo.Type = PathType.File;
                 // The size is shown in KB through integer division, so 1500 bytes shows as 1.
                 fFileInfo.FileSize = _fileIO.Do_Get_FileSize(fFileInfo.FullPath) / 1024;
                 DG_FileList.Items.Add(fFileInfo);
@@ -147,7 +147,7 @@ namespace BackupPlan.UI.Wizard
             {
                 if (fileInfo.IsChecked)
                 {
-                    if (fileInfo.Type == FileDataGridVM.PathType.File)
+                    if (fileInfo.Type == PathType.File)
                     {
                         _fileList.Add(fileInfo.FullPath);
                     }
@@ -158,7 +158,7 @@ namespace BackupPlan.UI.Wizard
                 }
                 else
                 {
-                    if (fileInfo.Type == FileDataGridVM.PathType.File)
+                    if (fileInfo.Type == PathType.File)
                     {
                         _fileList.Remove(fileInfo.FullPath);
                     }
@@ -176,7 +176,7 @@ namespace BackupPlan.UI.Wizard
             FileDataGridVM item = DG_FileList.SelectedItem as FileDataGridVM;
             TreeViewVM folder = (TV_Tree.SelectedItem as TreeViewVM);
 
-            if (item != null && item.Type == FileDataGridVM.PathType.Folder)
+            if (item != null && item.Type == PathType.Folder)
             {
                 folder.IsExpanded = true ;
                 foreach (TreeViewVM treeItem in folder.Children)
@@ -371,7 +371,7 @@ namespace BackupPlan.UI.Wizard
             for (int j = 0; j < DG_FileList.Items.Count; j++)
             {
                 FileDataGridVM fileInfo = DG_FileList.Items[j] as FileDataGridVM;
-                if (fileInfo.Type == FileDataGridVM.PathType.Folder)
+                if (fileInfo.Type == PathType.Folder)
                 {
                     foreach (TreeViewVM treeItem in (TV_Tree.SelectedItem as TreeViewVM).Children)
                     {
@@ -447,7 +447,7 @@ namespace BackupPlan.UI.Wizard
                     if (_fileList.IndexOf(fileInfo.FullPath) != -1 || _folderList.IndexOf(fileInfo.FullPath) != -1)
                     {
                         fileInfo.IsChecked = true;
-                        if (fileInfo.Type == FileDataGridVM.PathType.File)
+                        if (fileInfo.Type == PathType.File)
                         {
                             _fileList.Add(fileInfo.FullPath);
                         }

@@ -1,4 +1,4 @@
-using DralaVia.Wizards;
+using ASTUIWidget.Wizards;
 using BackupPlan.Plan;
 using System;
 using System.IO;

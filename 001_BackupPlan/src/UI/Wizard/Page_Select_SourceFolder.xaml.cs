@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using ASTUIWidget.Wizards;
-using ASTUIWidget;
 using BackupPlan.Common;
 using BackupPlan.IO;
 using BackupPlan.UI.Dialog;

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Threading;
+using BackupPlan.Plan;
+using BackupPlan.RegOperation;
+using Microsoft.Win32;
+
+namespace BackupPlan.Tests
+{
+    /// <summary>
+    /// A temporary folder tree and plan for one test; removes both, and the plan's registry key,
+    /// on dispose.
+    /// </summary>
+    public sealed class TestEnv : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "bp_" + Guid.NewGuid().ToString("N"));
+        public string Src { get { return Path.Combine(Root, "src"); } }
+        public string Des { get { return Path.Combine(Root, "des"); } }
+
+        public TestEnv()
+        {
+            Directory.CreateDirectory(Path.Combine(Src, "sub"));
+            Directory.CreateDirectory(Des);
+            File.WriteAllText(Path.Combine(Src, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(Src, "sub", "b.doc"), "beta");
+        }
+
+        /// <summary>
+        /// A plan backing up Src to Des, with a plan number no other test uses.
+        /// </summary>
+        public PlanVM NewPlan(int planNum, int target = 1, int mode = 0)
+        {
+            PlanVM plan = new PlanVM { PlanNum = planNum, PlanName = "Plan" + planNum, Target = target, Mode = mode, DesFolder = Des };
+            plan.SrcFolderList.Add(Src);
+            return plan;
+        }
+
+        /// <summary>
+        /// Where a backup of the local path lands under Des.
+        /// </summary>
+        public string Backed(string localPath)
+        {
+            return new TaskHandler(new PlanVM { DesFolder = Des }).Get_Target_Path(Des, localPath);
+        }
+
+        public static bool Wait(Func<bool> done, int seconds = 20)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+            return done();
+        }
+
+        public void Dispose()
+        {
+            for (int i = 1; i <= 16; i++)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(string.Format(RegString.REG_KEY_PLANx, i), false);
+            }
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+}
