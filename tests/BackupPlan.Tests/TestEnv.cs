@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BackupPlan.Plan;
 using BackupPlan.RegOperation;
@@ -23,6 +24,9 @@ namespace BackupPlan.Tests
             Directory.CreateDirectory(Des);
             File.WriteAllText(Path.Combine(Src, "a.txt"), "alpha");
             File.WriteAllText(Path.Combine(Src, "sub", "b.doc"), "beta");
+            // Whole seconds, so copied times compare equal on file systems that keep fewer digits.
+            File.SetLastWriteTimeUtc(Path.Combine(Src, "a.txt"), new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+            File.SetLastWriteTimeUtc(Path.Combine(Src, "sub", "b.doc"), new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc));
         }
 
         /// <summary>
@@ -41,6 +45,26 @@ namespace BackupPlan.Tests
         public string Backed(string localPath)
         {
             return new TaskHandler(new PlanVM { DesFolder = Des }).Get_Target_Path(Des, localPath);
+        }
+
+        /// <summary>
+        /// Adds that many small files under Src\many, so a run takes long enough to be stopped.
+        /// </summary>
+        public void AddFiles(int count)
+        {
+            Directory.CreateDirectory(Path.Combine(Src, "many"));
+            for (int i = 0; i < count; i++)
+            {
+                File.WriteAllText(Path.Combine(Src, "many", i + ".bin"), new string('x', 4096));
+            }
+        }
+
+        /// <summary>
+        /// Names of the files backed up under Des, sorted.
+        /// </summary>
+        public string[] BackedNames()
+        {
+            return Directory.GetFiles(Des, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
 
         public static bool Wait(Func<bool> done, int seconds = 20)
