@@ -102,17 +102,20 @@ namespace System.Net.FtpClient
                     _inner.Flush();
                     if (_write)
                     {
-                        // End TLS with close_notify (servers wait for it), then send FIN after the last byte and wait until the server closes its side,
-                        // so no data is lost to a reset and the 226 follows promptly.
+                        // End the upload cleanly and wait until the server has closed its side, so no
+                        // data is lost to a reset and the 226 follows promptly: with TLS, send
+                        // close_notify and read until the server's close_notify; without, send FIN.
                         var tls = _inner as SslStream;
                         if (tls != null)
                         {
                             tls.ShutdownAsync().Wait(_socket.ReceiveTimeout);
                         }
-                        Socket raw = _socket.Client;
-                        raw.Shutdown(SocketShutdown.Send);
+                        else
+                        {
+                            _socket.Client.Shutdown(SocketShutdown.Send);
+                        }
                         var sink = new byte[4096];
-                        while (raw.Receive(sink) > 0)
+                        while (_inner.Read(sink, 0, sink.Length) > 0)
                         {
                         }
                     }

@@ -66,11 +66,6 @@ namespace System.Net.FtpClient
         /// <summary>Reply text without the code (lines of a multi-line reply joined by '\n').</summary>
         public string Message { get; }
 
-        internal bool Success
-        {
-            get { return Code[0] == '1' || Code[0] == '2' || Code[0] == '3'; }
-        }
-
         /// <summary>Code and text as the server sent them.</summary>
         public override string ToString()
         {
