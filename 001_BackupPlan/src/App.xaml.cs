@@ -25,8 +25,8 @@ namespace BackupPlan
         void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
             // Process unhandled exception
-            string errorMessage = string.Format("An unhandled exception occurred: {0}", e.Exception.Message);
-            MessageBox.Show(errorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            string errorMessage = string.Format("{0}: {1}", LanguageControl.Get_String("str_unhandled_exception"), e.Exception.Message);
+            MessageBox.Show(errorMessage, LanguageControl.Get_String("str_error_title"), MessageBoxButton.OK, MessageBoxImage.Error);
             // Marking it handled keeps the application running after the message instead of ending
             // it.
             e.Handled = true;

@@ -297,7 +297,7 @@ namespace BackupPlan
                             LogCtrl.Log.WriteEditPlanMessage(SelectedPlan.PlanName);
                             LogCtrl.Log.WriteSchedShutdownSettingMessage(SelectedPlan);
 
-                            if (SelectedPlan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
+                            if (vm.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED)
                             {
                                 // The old schedule is closed before the edited plan is run again,
                                 // so two schedules never exist for one plan.
@@ -308,7 +308,7 @@ namespace BackupPlan
                             RegMethod.SavePlan(SelectedPlan);
                             _taskCtrl.RunPlan(SelectedPlan);
                         }
-                        else if (((0 == vm.Target) || (3 == vm.Target)) && ((vm.IP != "") || (vm.IP != null)))
+                        else if (((0 == vm.Target) || (3 == vm.Target)) && ((vm.IP != "") && (vm.IP != null)))
                         {
                             IPMapper.Add(vm.IP, vm.EncryptIP);
                         }

@@ -106,9 +106,9 @@ namespace BackupPlan.UI.Dialog
         {
             string str = "";
 
-            string hour = time.TotalHours >= 1 ? string.Format("{0} hour : ", (int)time.TotalHours) : string.Empty;
-            string minute = time.TotalMinutes >= 1 ? string.Format("{0} min : ", time.Minutes) : string.Empty;
-            string second = time.TotalSeconds >= 1 ? string.Format("{0} sec", time.Seconds) : string.Empty;
+            string hour = time.TotalHours >= 1 ? string.Format("{0} {1} : ", (int)time.TotalHours, LanguageControl.Get_String("str_hour")) : string.Empty;
+            string minute = time.TotalMinutes >= 1 ? string.Format("{0} {1} : ", time.Minutes, LanguageControl.Get_String("str_min")) : string.Empty;
+            string second = time.TotalSeconds >= 1 ? string.Format("{0} {1}", time.Seconds, LanguageControl.Get_String("str_sec")) : string.Empty;
 
             str = hour + minute + second;
 

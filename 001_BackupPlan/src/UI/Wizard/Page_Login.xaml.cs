@@ -66,6 +66,7 @@ namespace BackupPlan.UI.Wizard
             if (retCode == 0)
             {
                 Go_To_Next_Page(new Page_Select_PlanMode());
+                return base.On_Next();
             }
             else if (retCode == 1219)
             {
@@ -115,6 +116,7 @@ namespace BackupPlan.UI.Wizard
 
 		private void On_PWBox_PasswordChanged(object sender, RoutedEventArgs e)
 		{
+			_newPlan.PassWord = PWBox_PW.Password;
 			if (TXTBox_User.Text.Length > 0)
 				this.CanGoToNextPage = true;
 			else

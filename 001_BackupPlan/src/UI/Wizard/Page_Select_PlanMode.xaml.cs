@@ -163,6 +163,17 @@ namespace BackupPlan.UI.Wizard
                 this.CB_Min.Items.Add(string.Format("{0:00}", i));
             }
 
+            // The stored mode, time and date are shown; the list index is the hour or minute.
+            this.RB_Once.IsChecked = (this._newPlan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_BACKUP_ONCE);
+            this.RB_Sync.IsChecked = (this._newPlan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS);
+            this.RB_Sche.IsChecked = (this._newPlan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED);
+            this.CB_Hour.SelectedIndex = this._newPlan.SchedProperty.Hour;
+            this.CB_Min.SelectedIndex = this._newPlan.SchedProperty.Min;
+            if (this._newPlan.SchedProperty.Year != 0)
+            {
+                this.DATE_Sched.SelectedDate = new DateTime(this._newPlan.SchedProperty.Year, this._newPlan.SchedProperty.Month, this._newPlan.SchedProperty.Day);
+            }
+
             // ItemsSource is set after the lists are filled. SelectedItems is given the same
             // collection the view model holds, so choices made in the combo box show up in
             // _scheWeek and _scheMonth, which SaveSchedToPlan reads.
@@ -177,6 +188,21 @@ namespace BackupPlan.UI.Wizard
         #region ----- Save Config to Memory before NextPage -----
         private void SaveSchedToPlan()
         {
+            // Mode is written first, because SchedProperty's getter clears the date and time of a
+            // plan whose Mode is not scheduled.
+            if (this.RB_Sync.IsChecked == true)
+            {
+                this._newPlan.Mode = (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS;
+            }
+            else if (this.RB_Sche.IsChecked == true)
+            {
+                this._newPlan.Mode = (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED;
+            }
+            else
+            {
+                this._newPlan.Mode = (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_BACKUP_ONCE;
+            }
+
             // Every flag is cleared first so that days the user unselected do not stay true from
             // the stored plan. Only the current selections are then written back.
             for (int i = 0; i < 7; i++)
@@ -201,6 +227,9 @@ namespace BackupPlan.UI.Wizard
                 this._newPlan.SchedProperty.ScheMonth[(int)item.Value-1] = true;
             }
             
+            this._newPlan.SchedProperty.Hour = this.CB_Hour.SelectedIndex;
+            this._newPlan.SchedProperty.Min = this.CB_Min.SelectedIndex;
+
             DateTime? dt = DATE_Sched.SelectedDate;
             // With no date picked, Year, Month and Day keep whatever the plan already held.
             if (dt != null)

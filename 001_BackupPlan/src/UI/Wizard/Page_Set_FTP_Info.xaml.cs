@@ -49,6 +49,7 @@ namespace BackupPlan.UI.Wizard
         public override bool On_Next()
         {
             _ftpLoginTest = new FtpIO();
+            _newPlan.FTPMode = (RB_ACTIVE.IsChecked == true) ? (int)FTP_Config.ConnectionMode.ACTIVE : (int)FTP_Config.ConnectionMode.PASSIVE;
             // The casts assume FTPMode and FTPType hold values of the matching FTP_Config enums.
             _ftpLoginTest.FtpConfig.Mode = (FTP_Config.ConnectionMode)_newPlan.FTPMode;
             _ftpLoginTest.FtpConfig.Type = (FTP_Config.ProtocolType)_newPlan.FTPType;
@@ -117,6 +118,8 @@ namespace BackupPlan.UI.Wizard
                     RB_Anonymous.IsChecked = true;
                 }                
             }
+            RB_ACTIVE.IsChecked = (_newPlan.FTPMode == (int)FTP_Config.ConnectionMode.ACTIVE);
+            RB_PASSIVE.IsChecked = (_newPlan.FTPMode == (int)FTP_Config.ConnectionMode.PASSIVE);
         }
 
         private void On_TXTBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -142,6 +145,19 @@ namespace BackupPlan.UI.Wizard
         private void On_PWBox_Unloaded(object sender, RoutedEventArgs e)
         {//string not safe , need to get back 
             _newPlan.PassWord = _tempPW; 
+        }
+
+        private void On_PWBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _newPlan.PassWord = (sender as PasswordBox).Password;
+        }
+
+        /// <summary>
+        /// An anonymous login signs in as the user "anonymous", which On_Page_Loaded reads back.
+        /// </summary>
+        private void On_RB_Anonymous_Checked(object sender, RoutedEventArgs e)
+        {
+            TXTBox_User.Text = "anonymous";
         }
 
         #region Private Function

@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using BackupPlan.Plan;
+using Xunit;
+
+namespace BackupPlan.Tests
+{
+    /// <summary>
+    /// A pyftpdlib server on 127.0.0.1 and a free port, serving a temporary folder to user/pass.
+    /// </summary>
+    public sealed class FtpServer : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "bp_ftp_" + Guid.NewGuid().ToString("N"));
+        public readonly int Port;
+        private readonly Process _server;
+
+        public FtpServer()
+        {
+            Directory.CreateDirectory(Root);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u user -P pass", Port, Root)) { UseShellExecute = false, RedirectStandardError = true });
+            _server.ErrorDataReceived += (s, e) => { };
+            _server.BeginErrorReadLine();
+            Assert.True(TestEnv.Wait(() =>
+            {
+                try { using (new TcpClient("127.0.0.1", Port)) { return true; } }
+                catch (SocketException) { return false; }
+            }), "the FTP server did not start");
+        }
+
+        /// <summary>
+        /// The server's file for a remote path.
+        /// </summary>
+        public string Local(string remotePath)
+        {
+            return Path.Combine(Root, remotePath.TrimStart('/'));
+        }
+
+        public void Dispose()
+        {
+            try { _server.Kill(); } catch (InvalidOperationException) { }
+            _server.WaitForExit(5000);
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    [Collection("registry")]
+    public class FtpTests : IClassFixture<FtpServer>
+    {
+        private readonly FtpServer _ftp;
+
+        public FtpTests(FtpServer ftp)
+        {
+            _ftp = ftp;
+        }
+
+        private PlanVM NewFtpPlan(TestEnv env, int planNum, string password = "pass")
+        {
+            PlanVM plan = env.NewPlan(planNum, (int)Common.CommDef.ID_BACKUP_TARGET.BACKUP_TARGET_FTP);
+            plan.DesFolder = "/backup" + planNum;
+            plan.IP = "127.0.0.1";
+            plan.Port = _ftp.Port;
+            plan.UserName = "user";
+            plan.PassWord = password;
+            return plan;
+        }
+
+        [Fact]
+        public void Ftp_Backup_Skips_Unchanged_And_Restores()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                TaskController ctrl = new TaskController();
+                int ok = -1, fail = -1;
+                ctrl.PlanCompleted = (name, s, f) => { ok = s; fail = f; };
+                ctrl.RunPlan(NewFtpPlan(env, 1));
+                Assert.True(TestEnv.Wait(() => ok >= 0));
+                Assert.Equal(new[] { 2, 0 }, new[] { ok, fail });
+                string a = Path.Combine(env.Src, "a.txt");
+                string remoteA = env.Backed(a).Replace(env.Des, "/backup1");
+                Assert.Equal("alpha", File.ReadAllText(_ftp.Local(remoteA)));
+                Assert.Equal("beta", File.ReadAllText(_ftp.Local(env.Backed(Path.Combine(env.Src, "sub", "b.doc")).Replace(env.Des, "/backup1"))));
+
+                ok = -1;
+                ctrl.RunPlan(NewFtpPlan(env, 1));
+                Assert.True(TestEnv.Wait(() => ok >= 0));
+                Assert.Equal(new[] { 0, 0 }, new[] { ok, fail });
+
+                PlanVM restore = NewFtpPlan(env, 1);
+                restore.RestoreFolderList.Add(remoteA.Substring(0, remoteA.LastIndexOf('/')));
+                restore.RestoreDesFolder = Path.Combine(env.Root, "restored");
+                ok = -1;
+                ctrl.RestoreCompleted = (name, s, f) => { ok = s; fail = f; };
+                ctrl.RunRestorePlan(restore);
+                Assert.True(TestEnv.Wait(() => ok >= 0));
+                Assert.Equal(new[] { 2, 0 }, new[] { ok, fail });
+                string[] files = Directory.GetFiles(restore.RestoreDesFolder, "*", SearchOption.AllDirectories);
+                Assert.Equal("alpha", File.ReadAllText(files.Single(f => f.EndsWith("a.txt"))));
+                Assert.Equal("beta", File.ReadAllText(files.Single(f => f.EndsWith("b.doc"))));
+            }
+        }
+
+        [Fact]
+        public void Ftp_Wrong_Password_Fails_The_Plan()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                TaskController ctrl = new TaskController();
+                bool failed = false, completed = false;
+                ctrl.PlanFailed = (name, mode) => failed = true;
+                ctrl.PlanCompleted = (name, s, f) => completed = true;
+
+                ctrl.RunPlan(NewFtpPlan(env, 2, "wrong"));
+
+                Assert.True(TestEnv.Wait(() => failed));
+                Assert.False(completed);
+            }
+        }
+    }
+}
