@@ -45,7 +45,7 @@ namespace BackupPlan
             {
                 List<Process> SameProcess = new List<Process>();
                 SameProcess.Add(Process.GetCurrentProcess());
-                Win32Helper.ShowProcessWindowActive("BackupPlan", "Backup Plan", SameProcess);
+                Win32Helper.ShowProcessWindowActive("BackupPlan", "BackupPlan", SameProcess);
                 this.Shutdown();
                 return;
             }

@@ -16,7 +16,7 @@ namespace BackupPlan.Tests
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bp_ftp_" + Guid.NewGuid().ToString("N"));
         public readonly int Port;
-        private readonly Process _server;
+        private Process _server;
 
         public FtpServer()
         {
@@ -25,6 +25,14 @@ namespace BackupPlan.Tests
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the server and waits until it takes connections.
+        /// </summary>
+        public void Start()
+        {
             _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u user -P pass", Port, Root)) { UseShellExecute = false, RedirectStandardError = true });
             _server.ErrorDataReceived += (s, e) => { };
             _server.BeginErrorReadLine();
@@ -33,6 +41,12 @@ namespace BackupPlan.Tests
                 try { using (new TcpClient("127.0.0.1", Port)) { return true; } }
                 catch (SocketException) { return false; }
             }), "the FTP server did not start");
+        }
+
+        public void Stop()
+        {
+            try { _server.Kill(); } catch (InvalidOperationException) { }
+            _server.WaitForExit(5000);
         }
 
         /// <summary>
@@ -45,8 +59,7 @@ namespace BackupPlan.Tests
 
         public void Dispose()
         {
-            try { _server.Kill(); } catch (InvalidOperationException) { }
-            _server.WaitForExit(5000);
+            Stop();
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }
@@ -121,6 +134,33 @@ namespace BackupPlan.Tests
 
                 Assert.True(TestEnv.Wait(() => failed));
                 Assert.False(completed);
+            }
+        }
+
+        [Fact]
+        public void Ftp_Lost_Connection_Is_Retried_And_The_Run_Goes_On()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                env.AddFiles(1000);
+                PlanVM plan = NewFtpPlan(env, 3);
+                plan.Retry_Enable = true;
+                plan.Retry_Type = (int)Common.CommDef.ID_BACKUP_MISSION_RETRY.MISSION_RETRY_BY_TIME;
+                plan.Retry_Time = 10;
+                plan.Retry_TimeInterval = 1;
+                TaskController ctrl = new TaskController();
+                int ok = -1, fail = -1;
+                ctrl.PlanCompleted = (name, s, f) => { ok = s; fail = f; };
+                string many = Path.GetDirectoryName(_ftp.Local(env.Backed(Path.Combine(env.Src, "many", "0.bin")).Replace(env.Des, "/backup3")));
+
+                ctrl.RunPlan(plan);
+                Assert.True(TestEnv.Wait(() => Directory.Exists(many) && Directory.GetFiles(many).Length > 20));
+                _ftp.Stop();
+                _ftp.Start();
+
+                Assert.True(TestEnv.Wait(() => ok >= 0, 120));
+                Assert.Equal(new[] { 1002, 0 }, new[] { ok, fail });
+                Assert.Equal(1000, Directory.GetFiles(many).Length);
             }
         }
     }

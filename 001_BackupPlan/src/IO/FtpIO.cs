@@ -142,7 +142,7 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
                 }
             }
 
@@ -178,7 +178,7 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
                     return false;
                 }
             }
@@ -389,7 +389,7 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
                 }
             }
             try
