@@ -184,38 +184,47 @@ namespace BackupPlan.IO
             }
 
             
-            for (int c = 0; c < 10 || m_Connection.GetSocketDataAvailable > 0; c++)
+            // A connection lost here fails the upload, so mission mode can retry it.
+            try
             {
-                if (SpinWait.SpinUntil(() => m_Connection.GetSocketDataAvailable > 0, 10))
+                for (int c = 0; c < 10 || m_Connection.GetSocketDataAvailable > 0; c++)
                 {
-                    var reply = m_Connection.GetReply();
-                    FtpTrace.WriteLine(reply.Message);
-                    if (reply.Code == "226")
+                    if (SpinWait.SpinUntil(() => m_Connection.GetSocketDataAvailable > 0, 10))
                     {
-                        break;
+                        var reply = m_Connection.GetReply();
+                        FtpTrace.WriteLine(reply.Message);
+                        if (reply.Code == "226")
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                var modifyTime = File.GetLastWriteTimeUtc(localPath);
+                var modifyStr = modifyTime.ToString("yyyyMMddHHmmss");
+
+                m_Connection.Connect();
+            
+                var modifyRes = m_Connection.Execute($"MFMT {modifyStr} {targetPath}");
+            
+                for (int c = 0; (c < 10 || m_Connection.GetSocketDataAvailable > 0) && modifyRes.Code != "213"; c++)
+                {
+                    if (SpinWait.SpinUntil(() => m_Connection.GetSocketDataAvailable > 0, 10))
+                    {
+                        modifyRes = m_Connection.GetReply();
+                        FtpTrace.WriteLine(modifyRes.Message);
+                    }
+                    if(c == 5)
+                    {
+                        m_Connection.Connect();
+                        modifyRes = m_Connection.Execute($"MFMT {modifyStr} {targetPath}");
                     }
                 }
             }
-
-            var modifyTime = File.GetLastWriteTimeUtc(localPath);
-            var modifyStr = modifyTime.ToString("yyyyMMddHHmmss");
-
-            m_Connection.Connect();
-            
-            var modifyRes = m_Connection.Execute($"MFMT {modifyStr} {targetPath}");
-            
-            for (int c = 0; (c < 10 || m_Connection.GetSocketDataAvailable > 0) && modifyRes.Code != "213"; c++)
+            catch (Exception e)
             {
-                if (SpinWait.SpinUntil(() => m_Connection.GetSocketDataAvailable > 0, 10))
-                {
-                    modifyRes = m_Connection.GetReply();
-                    FtpTrace.WriteLine(modifyRes.Message);
-                }
-                if(c == 5)
-                {
-                    m_Connection.Connect();
-                    modifyRes = m_Connection.Execute($"MFMT {modifyStr} {targetPath}");
-                }
+                Error_Invoke(e);
+                return false;
             }
             
             return true;
