@@ -255,5 +255,17 @@ namespace BackupPlan.Tests
             Assert.Equal("", File.ReadAllText(logFile).Trim());
             File.Delete(logFile);
         }
+
+        [Fact]
+        public void Start_At_Logon_Setting_Is_Saved_And_Loaded()
+        {
+            SettingCtrl.Settings.CommonSetting.IsAutoStart = true;
+            RegMethod.SaveCommonSetting();
+            Assert.True(RegMethod.LoadCommonSetting().IsAutoStart);
+
+            SettingCtrl.Settings.CommonSetting.IsAutoStart = false;
+            RegMethod.SaveCommonSetting();
+            Assert.False(RegMethod.LoadCommonSetting().IsAutoStart);
+        }
     }
 }
