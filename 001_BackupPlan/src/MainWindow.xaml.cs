@@ -238,7 +238,7 @@ namespace BackupPlan
                 case (int)CommDef.ID_PLAN_STATE.WAIT:
                 case (int)CommDef.ID_PLAN_STATE.SYNC:
                     {
-                        // The state is set to CANCEL before StopPlan, so the grid shows the stop
+                        // The state is set to STOP before StopPlan, so the grid shows the stop
                         // at once.
                         plan.PlanState = (int)CommDef.ID_PLAN_STATE.STOP;
                         _taskCtrl.StopPlan(plan);
