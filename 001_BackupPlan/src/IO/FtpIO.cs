@@ -142,7 +142,10 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected)
+                    {
+                        m_Connection.SetWorkingDirectory("./");
+                    }
                 }
             }
 
@@ -178,7 +181,10 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected)
+                    {
+                        m_Connection.SetWorkingDirectory("./");
+                    }
                     return false;
                 }
             }
@@ -398,7 +404,10 @@ namespace BackupPlan.IO
                 catch (Exception e)
                 {
                     Error_Invoke(e);
-                    if (m_Connection.IsConnected) m_Connection.SetWorkingDirectory("./");
+                    if (m_Connection.IsConnected)
+                    {
+                        m_Connection.SetWorkingDirectory("./");
+                    }
                 }
             }
             try
