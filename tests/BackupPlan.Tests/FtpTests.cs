@@ -159,8 +159,11 @@ namespace BackupPlan.Tests
                 _ftp.Start();
 
                 Assert.True(TestEnv.Wait(() => ok >= 0, 120));
-                Assert.Equal(new[] { 1002, 0 }, new[] { ok, fail });
+                // The file cut off by the loss may have landed whole already; its retry then
+                // skips it, so only the failures and the files on the server are exact.
+                Assert.Equal(0, fail);
                 Assert.Equal(1000, Directory.GetFiles(many).Length);
+                Assert.All(Directory.GetFiles(many), f => Assert.Equal(4096, new FileInfo(f).Length));
             }
         }
     }
