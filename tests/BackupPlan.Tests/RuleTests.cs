@@ -90,6 +90,30 @@ namespace BackupPlan.Tests
         }
 
         [Fact]
+        public void Scheduled_Plan_Stays_Listed_After_Its_Run_Until_Closed()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                PlanVM plan = env.NewPlan(16, 1, (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED);
+                plan.SchedProperty.Rtype = (int)CommDef.ID_REPEAT_TYPE.DAILY;
+                DateTime later = DateTime.Now.AddHours(12);
+                plan.SchedProperty.Hour = later.Hour;
+                plan.SchedProperty.Min = later.Minute;
+                TaskController ctrl = new TaskController();
+                bool completed = false;
+                ctrl.PlanCompleted = (name, s, f) => completed = true;
+
+                ctrl.RunSchedulePlanRightNow(plan);
+
+                Assert.True(TestEnv.Wait(() => completed));
+                Assert.True(ctrl.HasScheduleTaskRunning());
+                ctrl.CloseSchedulePlanRightNow(plan);
+                Assert.False(ctrl.HasScheduleTaskRunning());
+                Assert.True(TestEnv.Wait(() => plan.PlanState == 0));
+            }
+        }
+
+        [Fact]
         public void Restore_Holds_Running_Backup_And_Runs_It_Again_After()
         {
             using (TestEnv env = new TestEnv())

@@ -235,18 +235,22 @@ namespace BackupPlan.Plan {
 
         /// <summary>
         /// The task is removed before notifying, so a subscriber that calls IsAllTaskCompleted no
-        /// longer sees it.
+        /// longer sees it. A mode 1 task stays listed, as in StopPlan: its schedule goes on, and
+        /// On_SchedPlanClosed removes it when the schedule reports it has closed.
         /// </summary>
         void On_PlanCompleted(TaskHandler completedTask) {
             //remove from taskList
-            _taskList.Remove(completedTask);
+            if (completedTask.GetPlanVM().Mode != 1)
+                _taskList.Remove(completedTask);
             //send result to ui
             if (PlanCompleted != null)
                 PlanCompleted(completedTask.GetPlanVM().PlanName, completedTask.SuccessedCount, completedTask.FailCount);
         }
 
         void On_PlanCanceled(TaskHandler task) {
-            _taskList.Remove(task);
+            // A canceled run of a mode 1 plan does not close its schedule, which re-arms.
+            if (task.GetPlanVM().Mode != 1)
+                _taskList.Remove(task);
             if (PlanCanceled != null)
                 PlanCanceled(task.GetPlanVM().PlanName, task.GetPlanVM().Mode);
         }
