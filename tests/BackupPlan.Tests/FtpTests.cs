@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using BackupPlan.Common;
 using BackupPlan.Plan;
+using Utility;
 using Xunit;
 
 namespace BackupPlan.Tests
@@ -152,10 +154,16 @@ namespace BackupPlan.Tests
                 int ok = -1, fail = -1;
                 ctrl.PlanCompleted = (name, s, f) => { ok = s; fail = f; };
                 string many = Path.GetDirectoryName(_ftp.Local(env.Backed(Path.Combine(env.Src, "many", "0.bin")).Replace(env.Des, "/backup3")));
+                string logFile = Path.Combine(env.Root, "log.txt");
+                LogCtrl.Log.Init(logFile);
+                string retryStart = plan.PlanName + " : " + LanguageControl.Get_String("str_plan_try_restart");
 
                 ctrl.RunPlan(plan);
                 Assert.True(TestEnv.Wait(() => Directory.Exists(many) && Directory.GetFiles(many).Length > 20));
+                // The server stays down until the run has met the loss and its retry has started,
+                // so the upload cut off is sent again and not stamped as done by a reconnect.
                 _ftp.Stop();
+                Assert.True(TestEnv.Wait(() => File.ReadAllText(logFile).Contains(retryStart)));
                 _ftp.Start();
 
                 Assert.True(TestEnv.Wait(() => ok >= 0, 120));
