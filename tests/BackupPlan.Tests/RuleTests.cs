@@ -94,18 +94,25 @@ namespace BackupPlan.Tests
         {
             using (TestEnv env = new TestEnv())
             {
+                env.AddFiles(2000);
                 PlanVM plan = env.NewPlan(16, 1, (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED);
                 plan.SchedProperty.Rtype = (int)CommDef.ID_REPEAT_TYPE.DAILY;
                 DateTime later = DateTime.Now.AddHours(12);
                 plan.SchedProperty.Hour = later.Hour;
                 plan.SchedProperty.Min = later.Minute;
                 TaskController ctrl = new TaskController();
-                bool completed = false;
+                bool canceled = false, completed = false;
+                ctrl.PlanCanceled = (name, mode) => canceled = true;
                 ctrl.PlanCompleted = (name, s, f) => completed = true;
 
                 ctrl.RunSchedulePlanRightNow(plan);
+                Assert.True(TestEnv.Wait(() => plan.PlanState == (int)CommDef.ID_PLAN_STATE.BACKUP));
+                ctrl.StopPlan(plan);
+                Assert.True(TestEnv.Wait(() => canceled));
+                Assert.True(ctrl.HasScheduleTaskRunning());
 
-                Assert.True(TestEnv.Wait(() => completed));
+                ctrl.RunSchedulePlanRightNow(plan);
+                Assert.True(TestEnv.Wait(() => completed, 60));
                 Assert.True(ctrl.HasScheduleTaskRunning());
                 ctrl.CloseSchedulePlanRightNow(plan);
                 Assert.False(ctrl.HasScheduleTaskRunning());
