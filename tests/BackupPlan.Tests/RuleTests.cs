@@ -101,9 +101,10 @@ namespace BackupPlan.Tests
                 plan.SchedProperty.Hour = later.Hour;
                 plan.SchedProperty.Min = later.Minute;
                 TaskController ctrl = new TaskController();
-                bool canceled = false, completed = false;
+                bool canceled = false;
+                int completed = 0;
                 ctrl.PlanCanceled = (name, mode) => canceled = true;
-                ctrl.PlanCompleted = (name, s, f) => completed = true;
+                ctrl.PlanCompleted = (name, s, f) => completed++;
 
                 ctrl.RunSchedulePlanRightNow(plan);
                 Assert.True(TestEnv.Wait(() => plan.PlanState == (int)CommDef.ID_PLAN_STATE.BACKUP));
@@ -112,11 +113,12 @@ namespace BackupPlan.Tests
                 Assert.True(ctrl.HasScheduleTaskRunning());
 
                 ctrl.RunSchedulePlanRightNow(plan);
-                Assert.True(TestEnv.Wait(() => completed, 60));
+                Assert.True(TestEnv.Wait(() => completed == 1, 60));
                 Assert.True(ctrl.HasScheduleTaskRunning());
                 ctrl.CloseSchedulePlanRightNow(plan);
                 Assert.False(ctrl.HasScheduleTaskRunning());
                 Assert.True(TestEnv.Wait(() => plan.PlanState == 0));
+                Assert.Equal(1, completed);
             }
         }
 

@@ -715,10 +715,11 @@ namespace BackupPlan.Plan
             _schedMonitorTimer.Enabled = true;
             _autoEventSched.WaitOne();
             // This is set by CloseScheduleTask, or by the timer when the due time has already
-            // passed by more than a second.
+            // passed by more than a second. A close runs no backup, so it reports no run.
             if (_bCloseSchedTask)
             {
                 _schedMonitorTimer.Enabled = false;
+                _planVM.PlanState = (int)CommDef.ID_PLAN_STATE.NULL;
                 return;
             }
             _schedMonitorTimer.Enabled = false;
