@@ -523,7 +523,7 @@ namespace System.Net.FtpClient
         {
             var tls = new SslStream(inner, false, (sender, certificate, chain, errors) =>
             {
-                var args = new FtpSslValidationEventArgs { Accept = errors == SslPolicyErrors.None };
+                var args = new FtpSslValidationEventArgs { Accept = errors == SslPolicyErrors.None, PolicyErrors = errors };
                 ValidateCertificate?.Invoke(this, args);
                 return args.Accept;
             });

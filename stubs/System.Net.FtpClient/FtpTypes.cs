@@ -1,6 +1,7 @@
 // Stand-in for the outside System.Net.FtpClient library: the small types around FtpClient
 // (reply, listing item, enums, certificate check, command exception, trace).
 using System.Diagnostics;
+using System.Net.Security;
 
 namespace System.Net.FtpClient
 {
@@ -49,6 +50,9 @@ namespace System.Net.FtpClient
     {
         /// <summary>Whether the server certificate is accepted; starts true only when the system check passed.</summary>
         public bool Accept { get; set; }
+
+        /// <summary>What the system check found wrong with the certificate; None when it passed.</summary>
+        public SslPolicyErrors PolicyErrors { get; set; }
     }
 
     /// <summary>One reply of the server: three-digit code and text.</summary>

@@ -12,21 +12,35 @@ using Xunit;
 namespace BackupPlan.Tests
 {
     /// <summary>
-    /// A pyftpdlib server on 127.0.0.1 and a free port, serving a temporary folder to user/pass.
+    /// A pyftpdlib server on 127.0.0.1 and a free port, serving a temporary folder to user/pass;
+    /// with tls, it asks for explicit TLS and shows a self-signed certificate.
     /// </summary>
     public sealed class FtpServer : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "bp_ftp_" + Guid.NewGuid().ToString("N"));
         public readonly int Port;
         private Process _server;
+        private readonly string _args;
 
-        public FtpServer()
+        public FtpServer() : this(false)
+        {
+        }
+
+        internal FtpServer(bool tls)
         {
             Directory.CreateDirectory(Root);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            _args = string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u user -P pass", Port, Root);
+            if (tls)
+            {
+                Process.Start(new ProcessStartInfo("openssl", string.Format("req -x509 -newkey rsa:2048 -nodes -keyout {0}.key -out {0}.pem -days 1 -subj /CN=127.0.0.1", Root)) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+                _args = string.Format("-c \"import sys; from pyftpdlib.authorizers import DummyAuthorizer; from pyftpdlib.handlers import TLS_FTPHandler as H; from pyftpdlib.servers import FTPServer; " +
+                    "H.authorizer = DummyAuthorizer(); H.authorizer.add_user('user', 'pass', sys.argv[2], perm='elradfmwMT'); H.certfile = sys.argv[3] + '.pem'; H.keyfile = sys.argv[3] + '.key'; " +
+                    "FTPServer(('127.0.0.1', int(sys.argv[1])), H).serve_forever()\" {0} {1} {1}", Port, Root);
+            }
             Start();
         }
 
@@ -35,7 +49,7 @@ namespace BackupPlan.Tests
         /// </summary>
         public void Start()
         {
-            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u user -P pass", Port, Root)) { UseShellExecute = false, RedirectStandardError = true });
+            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3", _args) { UseShellExecute = false, RedirectStandardError = true });
             _server.ErrorDataReceived += (s, e) => { };
             _server.BeginErrorReadLine();
             Assert.True(TestEnv.Wait(() =>
@@ -63,6 +77,8 @@ namespace BackupPlan.Tests
         {
             Stop();
             try { Directory.Delete(Root, true); } catch (IOException) { }
+            File.Delete(Root + ".key");
+            File.Delete(Root + ".pem");
         }
     }
 
@@ -123,9 +139,10 @@ namespace BackupPlan.Tests
         }
 
         [Fact]
-        public void Ftp_Wrong_Password_Fails_The_Plan()
+        public void Ftp_Wrong_Password_Or_Untrusted_Certificate_Fails_The_Plan()
         {
             using (TestEnv env = new TestEnv())
+            using (FtpServer tls = new FtpServer(true))
             {
                 TaskController ctrl = new TaskController();
                 bool failed = false, completed = false;
@@ -133,6 +150,15 @@ namespace BackupPlan.Tests
                 ctrl.PlanCompleted = (name, s, f) => completed = true;
 
                 ctrl.RunPlan(NewFtpPlan(env, 2, "wrong"));
+
+                Assert.True(TestEnv.Wait(() => failed));
+                Assert.False(completed);
+
+                PlanVM plan = NewFtpPlan(env, 4);
+                plan.Port = tls.Port;
+                plan.FTPType = (int)IO.FTP_Config.ProtocolType.FTPES;
+                failed = false;
+                ctrl.RunPlan(plan);
 
                 Assert.True(TestEnv.Wait(() => failed));
                 Assert.False(completed);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.FtpClient;
 using System.Net;
+using System.Net.Security;
 using System.Security.Authentication;
 using System.Threading;
 using System.Windows;
@@ -55,7 +56,7 @@ namespace BackupPlan.IO
 
         private void Client_ValidateCertificate(FtpClient control, FtpSslValidationEventArgs e)
         {
-            e.Accept = true;
+            e.Accept = e.PolicyErrors == SslPolicyErrors.None;
         }
 
         public override bool Logout()
@@ -102,18 +103,22 @@ namespace BackupPlan.IO
             FileInfo[] files = dirInfo.GetFiles();
             DirectoryInfo[] dirs = dirInfo.GetDirectories();
 
+            bool? bRet = true;
+
             for (int i = 0; i < dirs.Length; i++)
             {
-                Do_Upload_Dir(string.Format("{0}/{1}", targetPath, dirs[i].Name),
-                              string.Format("{0}/{1}", localPath, dirs[i].Name));
+                if (Do_Upload_Dir(string.Format("{0}/{1}", targetPath, dirs[i].Name),
+                                  string.Format("{0}/{1}", localPath, dirs[i].Name)) == false)
+                    bRet = false;
             }
 
             for (int i = 0; i < files.Length; i++)
             {
-                Do_Upload_File(string.Format("{0}/{1}", targetPath, files[i].Name), files[i].FullName);
+                if (Do_Upload_File(string.Format("{0}/{1}", targetPath, files[i].Name), files[i].FullName) == false)
+                    bRet = false;
             }
 
-            return true;
+            return bRet;
         }
 
         public override bool? Do_Upload_File(string targetPath, string localPath)
@@ -153,9 +158,11 @@ namespace BackupPlan.IO
             {
                 try
                 {
-                    if (!m_Connection.DirectoryExists(Path.GetDirectoryName(targetPath)))
+                    // GetDirectoryName gives backslashes on Windows; the server's path keeps slashes.
+                    string remoteDir = ConverTo_Unix_Path_Format(Path.GetDirectoryName(targetPath));
+                    if (!m_Connection.DirectoryExists(remoteDir))
                     {
-                        m_Connection.CreateDirectory(Path.GetDirectoryName(targetPath));
+                        m_Connection.CreateDirectory(remoteDir);
                     }
                     using (var ftpStream = m_Connection.OpenWrite(targetPath))
                     {
@@ -461,17 +468,16 @@ namespace BackupPlan.IO
 
             if (m_Connection.DirectoryExists(targetPath))
             {
-                Do_Delete_Dir(targetPath);
+                return Do_Delete_Dir(targetPath);
             }
             else if (m_Connection.FileExists(targetPath))
             {
-                Do_Delete_File(targetPath);
+                return Do_Delete_File(targetPath);
             }
             else
             {
                 return false;
             }
-            return true;
         }
 
         public override bool Do_Delete_Dir(string targetPath)
