@@ -184,9 +184,9 @@ namespace LiveUpdate
                 var temp = (string)key.GetValue("RD_LiveUpdate_Server",null);
 
                 if (temp != null)
-                    AppServerAddress = $@"http://{temp}/update_app_win.json";
+                    AppServerAddress = $@"https://{temp}/update_app_win.json";
                 else
-                    AppServerAddress = "http://update.daltania.com/update_app_win.json";
+                    AppServerAddress = "https://update.daltania.com/update_app_win.json";
             }
 
             key.Close();
