@@ -57,6 +57,20 @@ namespace BackupPlan.Tests
 
                 Assert.True(TestEnv.Wait(() => completed && plan.PlanState == 0));
                 Assert.True(File.Exists(env.Backed(Path.Combine(env.Src, "a.txt"))));
+
+                // Started by its schedule worker alone, the plan runs at the timer's first tick.
+                Directory.Delete(env.Des, true);
+                TaskHandler task = new TaskHandler(env.NewPlan(2, 1, (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED));
+                task.GetPlanVM().SchedProperty.Rtype = (int)CommDef.ID_REPEAT_TYPE.PROGRAM_START;
+                bool closed = false;
+                completed = false;
+                task.OnTaskStart = t => { };
+                task.OnTaskCompleted = t => completed = true;
+                task.OnSchedTaskClose = t => closed = true;
+                task.RunTask();
+                Assert.True(TestEnv.Wait(() => closed));
+                Assert.True(completed);
+                Assert.True(File.Exists(env.Backed(Path.Combine(env.Src, "a.txt"))));
             }
         }
 
@@ -194,6 +208,14 @@ namespace BackupPlan.Tests
                 Assert.True(back.ExclusionFilter[(int)FilterType.Category.DOCUMENT].Enable);
                 Assert.Equal(new[] { "doc" }, back.ExclusionFilter[(int)FilterType.Category.DOCUMENT].FilterExtlist.Where(x => x.Enable).Select(x => x.ExtFileName));
                 Assert.Contains(back.InclusionFilter[(int)FilterType.Category.CUSTOM].FilterExtlist, x => x.ExtFileName == "*.abc");
+
+                // Saved again with a source and an extension fewer, neither comes back.
+                back.SrcFileList.Clear();
+                back.ExclusionFilter[(int)FilterType.Category.DOCUMENT].FilterExtlist.First(x => x.ExtFileName == "doc").Enable = false;
+                RegMethod.SavePlan(back);
+                PlanVM again = RegMethod.LoadPlanList().Single(p => p.PlanNum == 7);
+                Assert.Empty(again.SrcFileList);
+                Assert.DoesNotContain(again.ExclusionFilter[(int)FilterType.Category.DOCUMENT].FilterExtlist, x => x.Enable);
                 string stored = (string)Registry.CurrentUser.OpenSubKey(string.Format(RegString.REG_KEY_PLANx, 7)).GetValue(RegString.REG_VALUE_PASSWORD);
                 Assert.False(string.IsNullOrEmpty(stored));
                 Assert.DoesNotContain("secret", stored);

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using BackupPlan.Common;
+using BackupPlan.IO;
 using BackupPlan.Plan;
 using Xunit;
 
@@ -105,6 +108,9 @@ namespace BackupPlan.Tests
                 int completed = 0;
                 ctrl.PlanCanceled = (name, mode) => canceled = true;
                 ctrl.PlanCompleted = (name, s, f) => completed++;
+                // A stop while the schedule waits, before any login, has nothing to cancel.
+                ctrl.RunPlan(plan);
+                ctrl.StopPlan(plan);
 
                 ctrl.RunSchedulePlanRightNow(plan);
                 Assert.True(TestEnv.Wait(() => plan.PlanState == (int)CommDef.ID_PLAN_STATE.BACKUP));
@@ -147,6 +153,43 @@ namespace BackupPlan.Tests
                 Assert.Equal(1, restored);
                 Assert.Equal(1, canceled);
                 Assert.Equal(2, started);
+            }
+        }
+
+        [Fact]
+        public void Local_Folder_Download_Takes_Its_Subfolders()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                LocalIO io = new LocalIO { TransCountChange = n => { }, TransCanceled = () => { } };
+                string down = Path.Combine(env.Root, "down");
+
+                Assert.True(io.Do_Download_Dir(env.Src, down));
+                Assert.Equal("alpha", File.ReadAllText(Path.Combine(down, "a.txt")));
+                Assert.Equal("beta", File.ReadAllText(Path.Combine(down, "sub", "b.doc")));
+            }
+        }
+
+        [Fact]
+        public void Sync_Watcher_Keeps_A_Create_After_A_Delete()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                string c = Path.Combine(env.Src, "c.txt");
+                int created = 0, deleted = 0;
+                SyncWatcher watcher = new SyncWatcher((s, e) =>
+                {
+                    if (e.FullPath == c && e.ChangeType == WatcherChangeTypes.Created) Interlocked.Increment(ref created);
+                    if (e.FullPath == c && e.ChangeType == WatcherChangeTypes.Deleted) Interlocked.Increment(ref deleted);
+                }, 1000);
+                watcher.Start(new List<string> { env.Src });
+
+                File.WriteAllText(c, "one");
+                File.Delete(c);
+                File.WriteAllText(c, "two");
+
+                Assert.True(TestEnv.Wait(() => created == 2 && deleted == 1));
+                watcher.Stop();
             }
         }
 

@@ -91,12 +91,16 @@ namespace BackupPlan.IO
         /// <returns></returns>
         public static string ConverTo_MS_Path_Format(string path, bool bDelHeadSlash = false)
         {
-            // Leading separators are always stripped here, e.g. "/a/b" gives "a\b".
+            // Slashes become backslashes. With bDelHeadSlash, every leading backslash is stripped,
+            // so "/a/b" gives "a\b".
             string result = "";
             result = path.Replace("/", "\\");
-            while (result.IndexOf("\\") == 0)
+            if (bDelHeadSlash)
             {
-                result = result.Remove(0, 1);
+                while (result.IndexOf("\\") == 0)
+                {
+                    result = result.Remove(0, 1);
+                }
             }
             return result;
         }

@@ -68,19 +68,22 @@ namespace BackupPlan.IO
             var dirInfo = new DirectoryInfo(localPath);
             FileInfo[] files = dirInfo.GetFiles();
             DirectoryInfo[] dirs = dirInfo.GetDirectories();
+            bool? bRet = true;
 
             for (int i = 0; i < dirs.Length; i++)
             {
-                Do_Upload_Dir(string.Format("{0}\\{1}", targetPath, dirs[i].Name),
-                              string.Format("{0}\\{1}", localPath, dirs[i].Name));
+                if (Do_Upload_Dir(string.Format("{0}\\{1}", targetPath, dirs[i].Name),
+                                  string.Format("{0}\\{1}", localPath, dirs[i].Name)) == false)
+                    bRet = false;
             }
 
             for (int i = 0; i < files.Length; i++)
             {
-                Do_Upload_File(string.Format("{0}\\{1}", targetPath, files[i].Name), files[i].FullName);
+                if (Do_Upload_File(string.Format("{0}\\{1}", targetPath, files[i].Name), files[i].FullName) == false)
+                    bRet = false;
             }
 
-            return true;
+            return bRet;
         }
 
         public override bool? Do_Upload_File(string targetPath, string localPath)
@@ -273,19 +276,30 @@ namespace BackupPlan.IO
                 {
                     var exception = new Exception(e.Message + remote);
                     Error_Invoke(exception);
+                    return false;
                 }
             }
 
             var dirInfo = new DirectoryInfo(remote);
             var files = dirInfo.GetFiles();
+            var dirs = dirInfo.GetDirectories();
+            bool? bRet = true;
+
+            for (var i = 0; i < dirs.Length; i++)
+            {
+                if (Do_Download_Dir(string.Format("{0}\\{1}", targetPath, dirs[i].Name),
+                                    string.Format("{0}\\{1}", localPath, dirs[i].Name)) == false)
+                    bRet = false;
+            }
 
             for (var i = 0; i < files.Length; i++)
             {
-                Do_Download_File(string.Format("{0}\\{1}", targetPath, files[i].Name),
-                                 string.Format("{0}\\{1}", localPath, files[i].Name));
+                if (Do_Download_File(string.Format("{0}\\{1}", targetPath, files[i].Name),
+                                     string.Format("{0}\\{1}", localPath, files[i].Name)) == false)
+                    bRet = false;
             }
 
-            return true;
+            return bRet;
         }
 
         public override bool? Do_Download_File(string targetPath, string localPath)
@@ -356,11 +370,11 @@ namespace BackupPlan.IO
             var local = ResolvePath(targetPath);
             if (Directory.Exists(local))
             {
-                Do_Delete_Dir(targetPath);
+                return Do_Delete_Dir(targetPath);
             }
             if (File.Exists(local))
             {
-                Do_Delete_File(targetPath);
+                return Do_Delete_File(targetPath);
             }
 
             return true;
@@ -538,8 +552,8 @@ namespace BackupPlan.IO
                         Directory.CreateDirectory(pathSplit[i]);
                     }
                     Directory.SetCurrentDirectory(pathSplit[i]);
-                    target = target.Substring(
-                        target.IndexOf(pathSplit[i]) + pathSplit[i].Length, target.Length - target.IndexOf(pathSplit[i]) - pathSplit[i].Length);
+                    // What is left is relative to the folder just entered, e.g. "c\\file.txt".
+                    target = string.Join("\\", pathSplit, i + 1, pathSplit.Length - i - 1);
                 }
             }
             else

@@ -73,9 +73,11 @@ namespace BackupPlan.IO
         public void Stop()
         {
             foreach (FileSystemWatcher fsw in _fswList)
+            {
                 fsw.EnableRaisingEvents = false;
+                fsw.Dispose();
+            }
             
-            // The watchers are dropped without Dispose.
             _fswList.Clear();
         }
         
@@ -123,9 +125,10 @@ namespace BackupPlan.IO
             Mutex mux = new Mutex(false, _mutexName);
             mux.WaitOne();
 
-            // Drops repeats with the same path and change type until the batch is sent.
-            var index = _eventList.FindIndex(x => x.FullPath.Equals(e.FullPath) && x.ChangeType == e.ChangeType);
-            if (index == -1)
+            // Drops an event whose path's last event in the batch has the same change type, so a
+            // create after a delete of the same path is kept.
+            var index = _eventList.FindLastIndex(x => x.FullPath.Equals(e.FullPath));
+            if (index == -1 || _eventList[index].ChangeType != e.ChangeType)
             {
                 // Rebuilt so that Name and OldName hold bare file names under the new file's
                 // folder.
@@ -134,6 +137,7 @@ namespace BackupPlan.IO
             }
 
             mux.ReleaseMutex();
+            mux.Dispose();
             // Each event pushes the timer back, so a steady run of changes delays reporting.
             _timer.Change(_timeoutMillis, -1);
         }
@@ -146,13 +150,14 @@ namespace BackupPlan.IO
             Mutex mux = new Mutex(false, _mutexName);
             mux.WaitOne();
 
-            var index = _eventList.FindIndex(x => x.FullPath.Equals(e.FullPath) && x.ChangeType == e.ChangeType);
-            if (index == -1)
+            var index = _eventList.FindLastIndex(x => x.FullPath.Equals(e.FullPath));
+            if (index == -1 || _eventList[index].ChangeType != e.ChangeType)
             {
                 _eventList.Add(e);
             }
 
             mux.ReleaseMutex();
+            mux.Dispose();
             _timer.Change(_timeoutMillis, -1);
         }
 
@@ -245,6 +250,7 @@ namespace BackupPlan.IO
 
             _reportEvent.Clear();
             mux.ReleaseMutex();
+            mux.Dispose();
         }
 
         /// <summary>

@@ -284,26 +284,22 @@ namespace BackupPlan.Plan {
         /// </summary>
         /// <param name="task"></param>
         void On_RestoreCanceled(TaskHandler task) {
-            // Removal and rerunning the paused backup happen only inside this check, so without a
-            // RestoreCanceled subscriber the canceled restore stays in _taskList and its paused
-            // plan is never rerun.
-            if (RestoreCanceled != null) {
+            if (RestoreCanceled != null)
                 RestoreCanceled(task.GetPlanVM().PlanName);
-                // 从任务列表中移除
-                _taskList.Remove(task);
+            // 从任务列表中移除
+            _taskList.Remove(task);
 
-                //  启动因为恢复计划冲突而被暂停执行的备份计划
-                foreach (var plan in _planHangUpList) {
-                    if (plan == task.GetPlanVM()) {
-                        // RunPlan adds a task to _taskList, not to _planHangUpList, so breaking
-                        // right away keeps the foreach over _planHangUpList valid.
-                        RunPlan(plan);
-                        break;
-                    }
+            //  启动因为恢复计划冲突而被暂停执行的备份计划
+            foreach (var plan in _planHangUpList) {
+                if (plan == task.GetPlanVM()) {
+                    // RunPlan adds a task to _taskList, not to _planHangUpList, so breaking
+                    // right away keeps the foreach over _planHangUpList valid.
+                    RunPlan(plan);
+                    break;
                 }
-                // Removes one entry for this plan, whether or not it was found above.
-                _planHangUpList.Remove(task.GetPlanVM());
             }
+            // Removes one entry for this plan, whether or not it was found above.
+            _planHangUpList.Remove(task.GetPlanVM());
         }
 
         /// <summary>

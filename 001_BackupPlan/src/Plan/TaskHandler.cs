@@ -149,9 +149,10 @@ namespace BackupPlan.Plan
         /// </summary>
         public void StopTask()
         {
-            // _fileIO is assigned only in InitIO, on the worker thread. Until that runs, this line
-            // throws NullReferenceException.
-            _fileIO.CancelFlag = true;
+            // _fileIO is assigned only in InitIO, on the worker thread. Until that runs, there is
+            // no transfer to cancel.
+            if (_fileIO != null)
+                _fileIO.CancelFlag = true;
             if (_planVM.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SYNCHRONOUS)
             {
                 // This wakes the sync loop from WaitOne so it can see CancelFlag and exit.
@@ -708,8 +709,9 @@ namespace BackupPlan.Plan
             schedProperty.Min = _nextBackupTime.Minute;
             _planVM.SchedProperty = schedProperty;
             _schedMonitorTimer.Interval = 1000;
-            // Elapsed is added on every scheduled cycle, because the worker is restarted from
-            // Schedule_TaskCompleted, so handlers pile up on the same timer.
+            // The worker is restarted from Schedule_TaskCompleted on every scheduled cycle, so the
+            // handler is taken off first and the timer keeps a single one.
+            _schedMonitorTimer.Elapsed -= On_Sched_Monitor_Timeup;
             _schedMonitorTimer.Elapsed += On_Sched_Monitor_Timeup;
             _schedMonitorTimer.AutoReset = true;
             _schedMonitorTimer.Enabled = true;
@@ -747,17 +749,17 @@ namespace BackupPlan.Plan
         private void On_Sched_Monitor_Timeup(object sender, ElapsedEventArgs e)
         {
             TimeSpan toNextBackupTimeSpan = _nextBackupTime - DateTime.Now;
-            // A due time more than one second in the past closes the task without running it. For
-            // example, a REPEAT_ONCE time of yesterday ends the schedule.
-            if (toNextBackupTimeSpan.TotalSeconds < -1)
+            // A REPEAT_ONCE due time more than one second in the past closes the task without
+            // running it. For example, a REPEAT_ONCE time of yesterday ends the schedule.
+            if (toNextBackupTimeSpan.TotalSeconds < -1 &&
+                _planVM.SchedProperty.Rtype == (int)CommDef.ID_REPEAT_TYPE.ONCE)
             {
                 _bCloseSchedTask = true;
                 _autoEventSched.Set();
             }
-
-            // This fires only inside the one-second window (-1, 0]. With a 1000 ms tick, that
-            // window is normally hit once.
-            if (toNextBackupTimeSpan.TotalSeconds > -1 && toNextBackupTimeSpan.TotalSeconds <= 0)
+            // Any other due time fires once it is reached, even when a tick comes late and the
+            // time is already more than a second past.
+            else if (toNextBackupTimeSpan.TotalSeconds <= 0)
             {
                 _schedMonitorTimer.Enabled = false;
                 _autoEventSched.Set();
@@ -1062,8 +1064,7 @@ namespace BackupPlan.Plan
                     }
                     break;
                 case (int)CommDef.ID_REPEAT_TYPE.PROGRAM_START:
-                    // Startup schedules are due now, which lands inside the timer's (-1, 0] firing
-                    // window.
+                    // Startup schedules are due now, so the timer's first tick fires them.
                     nextTime = DateTime.Now;
                     break;
             }

@@ -37,6 +37,7 @@ namespace BackupPlan.RegOperation
                     plans.Add(plan);
             }
 
+            rgRoot.Close();
             return plans;
         }
 
@@ -223,9 +224,9 @@ namespace BackupPlan.RegOperation
         }
 
         /// <summary>
-        /// Writes the plan under its PlanNum key, creating or overwriting values. Values left from
-        /// earlier saves are not removed, so a shorter source list leaves stale F entries that
-        /// LoadPlan will read back.
+        /// Writes the plan under its PlanNum key, creating or overwriting values. The source lists
+        /// and filter categories are written afresh, so entries left from earlier saves are not
+        /// read back.
         /// </summary>
         public static void SavePlan(PlanVM savePlan)
         {
@@ -262,6 +263,7 @@ namespace BackupPlan.RegOperation
             rgKeyPlan.SetValue(RegString.REG_VALUE_SHUTDOWNMODE, savePlan.ShutdownMode, RegistryValueKind.DWord);
 
             string strKey_RegSrcFile = String.Format(RegString.REG_KEY_PLANx_SRCFILE, savePlan.PlanNum);
+            rgKeyPlan.DeleteSubKey(strKey_RegSrcFile, false);
             using (var rgSrcFile = rgKeyPlan.CreateSubKey(strKey_RegSrcFile))
             {
                 for(int i = 0; i < savePlan.SrcFileList.Count; i++)
@@ -271,6 +273,7 @@ namespace BackupPlan.RegOperation
             }
 
             string strKey_SrcFolder = String.Format(RegString.REG_KEY_PLANx_SRCFOLDER, savePlan.PlanNum);
+            rgKeyPlan.DeleteSubKey(strKey_SrcFolder, false);
             using (var rgSrcFolder = rgKeyPlan.CreateSubKey(strKey_SrcFolder))
             {
                 for (int i = 0; i < savePlan.SrcFolderList.Count; i++)
@@ -313,6 +316,7 @@ namespace BackupPlan.RegOperation
             {
                 for (int j = 0; j < RegString.REG_KEY_FILTER_CATEGORY.Length; j++)
                 {                   
+                    rgFilter.DeleteSubKey(RegString.REG_KEY_FILTER_CATEGORY[j], false);
                     using (var rgValueFilter = rgFilter.CreateSubKey(RegString.REG_KEY_FILTER_CATEGORY[j]))
                     {
                         // With an empty filter list, each category subkey is created but left
@@ -339,6 +343,7 @@ namespace BackupPlan.RegOperation
             {
                 for (int j = 0; j < RegString.REG_KEY_FILTER_CATEGORY.Length; j++)
                 {
+                    rgIncFilter.DeleteSubKey(RegString.REG_KEY_FILTER_CATEGORY[j], false);
                     using (var rgValueIncFilter = rgIncFilter.CreateSubKey(RegString.REG_KEY_FILTER_CATEGORY[j]))
                     {
                         if (savePlan.InclusionFilter.Count == 0)
@@ -396,6 +401,7 @@ namespace BackupPlan.RegOperation
             rgKey.DeleteValue(RegString.REG_VALUE_SETTING_START, false);
             rgKey.SetValue(RegString.REG_VALUE_SETTING_START, Common.SettingCtrl.Settings.CommonSetting.IsAutoStart, RegistryValueKind.DWord);            
 
+            rgKey.Close();
             return;
         }
         #endregion
