@@ -33,18 +33,17 @@ namespace BackupPlan.Plan
             }
             else
             {
-                // An unchecked button writes 0, so every button in a group sends 0 as it clears
-                // and only the checked one's parameter should be final.
+                // An unchecked button leaves the source alone, so a button clearing in a group
+                // does not overwrite the mode just chosen.
                 bool boolValue = (bool)value;
                 if (boolValue == true)
                 {
-                    // Returns the parameter unchanged, so a string given in XAML goes back as a
-                    // string and not as an int.
-                    return parameter;
+                    // The parameter may be a string from XAML; the source holds an int.
+                    return System.Convert.ToInt32(parameter);
                 }
                 else
                 {
-                    return 0;
+                    return Binding.DoNothing;
                 }
             }
         }
@@ -80,11 +79,11 @@ namespace BackupPlan.Plan
                 bool boolValue = (bool)value;
                 if (boolValue == true)
                 {
-                    return parameter;
+                    return System.Convert.ToInt32(parameter);
                 }
                 else
                 {
-                    return 0;
+                    return Binding.DoNothing;
                 }
             }
         }
