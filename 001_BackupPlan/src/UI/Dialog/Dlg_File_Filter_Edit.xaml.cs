@@ -33,7 +33,7 @@ namespace BackupPlan.UI.Dialog
 
             foreach (var ext in this._oldExtList)
             {
-                this._newExtList.Add(ext);
+                this._newExtList.Add(new FilterType.FilterExt(ext.ExtFileName, ext.Enable));
             }
 
             this.LV_ExtList.ItemsSource = this._newExtList;
