@@ -78,14 +78,23 @@ namespace BackupPlan.UI.Dialog
                 RB_ReConnMinute.IsChecked = false;
             }
 
+            // An empty or out-of-range number keeps the dialog open and leaves the plan untouched.
+            int timeInterval, retryTime, timeOut, timeSlice;
+            if (!int.TryParse(this.TXTBox_TimeInterval.Text, out timeInterval) ||
+                !int.TryParse(this.TXTBox_RetryTime.Text, out retryTime) ||
+                !int.TryParse(this.TXTBox_Timeout.Text, out timeOut) ||
+                !int.TryParse(this.TXTBox_TimeSlice.Text, out timeSlice))
+            {
+                return false;
+            }
+
             this._plan.Retry_Enable = (bool)CB_IsEnable.IsChecked;
             // Retry_Type is 1 when the per-minute option is chosen, otherwise 0.
             this._plan.Retry_Type = Convert.ToInt32(RB_ReConnMinute.IsChecked == true);
-            // Convert.ToInt32 throws FormatException on empty or non-numeric text.
-            this._plan.Retry_TimeInterval = Convert.ToInt32(this.TXTBox_TimeInterval.Text);
-            this._plan.Retry_Time = Convert.ToInt32(this.TXTBox_RetryTime.Text);
-            this._plan.Retry_TimeOut = Convert.ToInt32(this.TXTBox_Timeout.Text);
-            this._plan.Retry_TimeSlice = Convert.ToInt32(this.TXTBox_TimeSlice.Text);
+            this._plan.Retry_TimeInterval = timeInterval;
+            this._plan.Retry_Time = retryTime;
+            this._plan.Retry_TimeOut = timeOut;
+            this._plan.Retry_TimeSlice = timeSlice;
             return base.On_Button_OK_Click();
         }
 
