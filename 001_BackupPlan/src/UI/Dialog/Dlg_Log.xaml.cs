@@ -1,6 +1,6 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using ASTUIExtendAPI.Controls;
 using Utility;
 using ASTUIWidget.Dialogs;
@@ -62,17 +62,16 @@ namespace BackupPlan.UI.Dialog
         #region "Event"
 
         /// <summary>
-        /// The Where queries are lazy, so each rebind filters the current contents of the
-        /// collection.
+        /// The filtered views watch the collection, so a clear or a new entry shows at once.
         /// </summary>
         private void On_RadioButton_Checked(object sender, RoutedEventArgs e)
         {
             if (RB_All.IsChecked == true)
                 DG_PlanList.ItemsSource = Log.MessageCollection;
             else if (RB_Msg.IsChecked == true)
-                DG_PlanList.ItemsSource = Log.MessageCollection.Where(msg => msg.MsgType == LogControl.MessageType.Message);
+                DG_PlanList.ItemsSource = new ListCollectionView(Log.MessageCollection) { Filter = msg => ((LogControl.LogEntry)msg).MsgType == LogControl.MessageType.Message };
             else if (RB_Err.IsChecked == true)
-                DG_PlanList.ItemsSource = Log.MessageCollection.Where(msg => msg.MsgType == LogControl.MessageType.Error);
+                DG_PlanList.ItemsSource = new ListCollectionView(Log.MessageCollection) { Filter = msg => ((LogControl.LogEntry)msg).MsgType == LogControl.MessageType.Error };
         }
         #endregion
 
