@@ -364,8 +364,8 @@ namespace BackupPlan
         }
 
         /// <summary>
-        /// Called for each finished plan. Plans.First throws if no plan has this name, so a rename
-        /// while the plan runs would fail here.
+        /// Called for each finished plan. A plan removed or renamed while it ran is no longer found
+        /// by its name; it then arms no scheduled shutdown, and the shutdown checks still run.
         /// </summary>
         private void On_Plan_Completed(string planName, int nSuccess, int nFail)
         {
@@ -377,9 +377,9 @@ namespace BackupPlan
                 LanguageControl.Get_String("str_plan_backup_success"), successReport);
             Show_BalloonTip(title, System.Windows.Forms.ToolTipIcon.Info);
 
-            PlanVM plan = Plans.First(p => p.PlanName == planName);
+            PlanVM plan = Plans.FirstOrDefault(p => p.PlanName == planName);
             // Only scheduled plans with a shutdown mode above NONE arm the scheduled shutdown.
-            if ((plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED) && (plan.ShutdownMode > (int)TaskController.ShutdownType.NONE))
+            if ((plan != null) && (plan.Mode == (int)CommDef.ID_BACKUP_MODE.BACKUP_MODE_SCHEDULED) && (plan.ShutdownMode > (int)TaskController.ShutdownType.NONE))
             {
                 _fScheduleShutdownFlag = plan.ShutdownMode;
             }           
