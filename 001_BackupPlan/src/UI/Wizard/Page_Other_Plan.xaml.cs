@@ -76,9 +76,10 @@ namespace BackupPlan.UI.Wizard
 		{
 			var fbd = new FolderBrowserDialog();
 			fbd.Description = Utility.LanguageControl.Get_String("str_bwsh_txt_sf");
-			fbd.ShowDialog();
-
-			_newPlan.DesFolder = fbd.SelectedPath;
+			if (fbd.ShowDialog() == DialogResult.OK)
+			{
+				_newPlan.DesFolder = fbd.SelectedPath;
+			}
 		}
 
         private bool PathDiffer(string path)

@@ -51,10 +51,11 @@ namespace BackupPlan.UI.Wizard
         {
             FolderBrowserDialog FBD = new System.Windows.Forms.FolderBrowserDialog();
             FBD.Description = LanguageControl.Get_String("str_bwsh_txt_sf");
-            // The dialog result is ignored, so a cancel still writes SelectedPath, which may be
-            // empty.
-            FBD.ShowDialog();
-            _plan.RestoreDesFolder = FBD.SelectedPath;
+            // A cancel keeps the folder already chosen.
+            if (FBD.ShowDialog() == DialogResult.OK)
+            {
+                _plan.RestoreDesFolder = FBD.SelectedPath;
+            }
         }
 
     }
