@@ -109,8 +109,8 @@ namespace BackupPlan.UI.Wizard
         }
         private void InitSchedControls ()
         {
-            // New view models are built on every Loaded event. The hour and minute lists below are
-            // not cleared, so a second Loaded appends another 24 and 60 entries.
+            // New view models are built on every Loaded event, and the hour and minute lists are
+            // cleared before they are filled, so a second Loaded shows the same entries.
             this._scheWeek    = new MultiSelComboBoxVM();
             this._scheMonth   = new MultiSelComboBoxVM();
             
@@ -153,11 +153,13 @@ namespace BackupPlan.UI.Wizard
                 }
             }
 
+            this.CB_Hour.Items.Clear();
             for (int i = 0; i < 24; i++)
             {
                 this.CB_Hour.Items.Add(string.Format("{0:00}", i));
             } 
 
+            this.CB_Min.Items.Clear();
             for (int i = 0; i < 60; i++)
             {
                 this.CB_Min.Items.Add(string.Format("{0:00}", i));
