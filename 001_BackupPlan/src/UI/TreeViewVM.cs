@@ -305,6 +305,7 @@ namespace BackupPlan.UI
 
             ImageSource IS = Imaging.CreateBitmapSourceFromHIcon(cloneIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
+            cloneIcon.Dispose();
             Win32.DestroyIcon(shfi.hIcon);
 
             return IS;

@@ -216,6 +216,7 @@ namespace BackupPlan.UI.ViewModel
 
             ImageSource IS = Imaging.CreateBitmapSourceFromHIcon(cloneIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
+            cloneIcon.Dispose();
             Win32.DestroyIcon(shfi.hIcon);
 
             return IS;
