@@ -48,7 +48,10 @@ namespace BackupPlan.UI.Wizard
                 waitDlg.Dispatcher.Invoke(new Action(
                     delegate()
                     {
-                        if (waitDlg.IsActive)
+                        // This runs only once ShowDialog pumps messages, when the dialog is
+                        // already visible, active or not; a dialog the user already cancelled is
+                        // not visible.
+                        if (waitDlg.IsVisible)
                             waitDlg.Close();
                     }
                     ));

@@ -224,7 +224,9 @@ namespace BackupPlan.UI.Wizard
 
                 waitLoginDlg.Dispatcher.Invoke(() =>
                 {
-                    if (waitLoginDlg.IsActive)
+                    // This runs only once ShowDialog pumps messages, when the dialog is already
+                    // visible, active or not; a dialog the user already cancelled is not visible.
+                    if (waitLoginDlg.IsVisible)
                     {
                         waitLoginDlg.Close();
                     }

@@ -69,9 +69,10 @@ namespace BackupPlan.UI.Wizard
           
                 waitDlg.Dispatcher.Invoke(() =>
                 {
-                    // The check skips Close when the dialog is no longer active, for example after
-                    // the user has cancelled it.
-                    if (waitDlg.IsActive)
+                    // This runs only once ShowDialog pumps messages, when the dialog is already
+                    // visible, active or not; the check skips Close only after the user has
+                    // cancelled it.
+                    if (waitDlg.IsVisible)
                     {
                         waitDlg.Close();
                     }

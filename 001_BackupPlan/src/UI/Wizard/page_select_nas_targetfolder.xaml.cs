@@ -62,8 +62,9 @@ namespace BackupPlan.UI.Wizard
                 // 關閉Dlg
                 waitDlg.Dispatcher.Invoke( new Action( () =>
                 {
-                    // IsActive guards against closing a dialog that is no longer active.
-                    if ( waitDlg.IsActive )
+                    // This runs only once ShowDialog pumps messages, when the dialog is already
+                    // visible, active or not; a dialog the user already cancelled is not visible.
+                    if ( waitDlg.IsVisible )
                         waitDlg.Close();
                 } ) );
             } );
