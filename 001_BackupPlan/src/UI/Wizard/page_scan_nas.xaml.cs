@@ -94,7 +94,10 @@ namespace BackupPlan.UI.Wizard
             var nasVM = new NasVM( nasInfo );
             DG_NAS.Dispatcher.Invoke( new Action( () =>
                 {
-                    _nasCollection.Add( nasVM );
+                    // A cancelled scan may still be running; its rows are dropped until the next
+                    // scan starts, like its completion.
+                    if ( !_cancelScan )
+                        _nasCollection.Add( nasVM );
                 } ) );
         }
 
@@ -116,7 +119,9 @@ namespace BackupPlan.UI.Wizard
             } ) );
             _waitDlg.Dispatcher.Invoke( new Action( () =>
                 {
-                    if ( _waitDlg.IsActive )
+                    // This runs only once ShowDialog pumps messages, when the dialog is already
+                    // visible, active or not; a dialog the user already cancelled is not visible.
+                    if ( _waitDlg.IsVisible )
                         _waitDlg.Close();
                 } ) );
             DG_NAS.Dispatcher.Invoke( new Action( () =>
@@ -160,8 +165,8 @@ namespace BackupPlan.UI.Wizard
                     _cancelScan = false;
                     _ctrlScan.Scan_Server();
                 } );
-            // Cleared before the new thread starts, so rows from the previous scan never mix with
-            // the new ones.
+            // Cleared before the new thread starts; rows a cancelled scan still reports are dropped
+            // in On_Server_Found, so they never mix with the new ones.
             _nasCollection.Clear();
             _myThread.Start();
             _waitDlg = new Dlg_Wait();
