@@ -25,6 +25,7 @@ namespace BackupPlan.UI.Wizard
         private Plan.PlanVM _newPlan;
         private double _animateValue;
         private Timer _animateTime = new Timer(1); // 1ms
+        private ElapsedEventHandler _animateHandler;
         private bool _bEnableAutoCheck = true;
 
 
@@ -192,6 +193,18 @@ namespace BackupPlan.UI.Wizard
                 {
                 }
             }
+            else
+            {
+                // Loaded children stay in the tree when it collapses, but only shown rows belong
+                // in _virList: they leave it on a collapse and come back, with the rows still
+                // open below them, on the next expand.
+                List<TreeViewVM> shownItems = this.GetShownItems(ti);
+                this._virList.RemoveAll(new HashSet<TreeViewVM>(shownItems).Contains);
+                if (ti.IsExpanded)
+                {
+                    this._virList.InsertRange(this._virList.IndexOf(ti) + 1, shownItems);
+                }
+            }
 
             if (this._bEnableAutoCheck)
             {
@@ -232,10 +245,9 @@ namespace BackupPlan.UI.Wizard
             for (int i = 0; (i < this._virList.Count) && (index != -1); i++)
             {             
                 index = (index + 1) % this._virList.Count;
-                // A name shorter than the typed text makes Substring throw.
-                string x = this._virList[index].Name.Substring(0, e.Text.Length);
-
-                if (string.Compare(x, e.Text, true) == 0)
+                // Only the first e.Text.Length characters are compared, so a shorter name does
+                // not match.
+                if (string.Compare(this._virList[index].Name, 0, e.Text, 0, e.Text.Length, true) == 0)
                 {
                     this.AnimateScroll(index);
                     break;
@@ -298,10 +310,34 @@ namespace BackupPlan.UI.Wizard
                 item.Parent = parentItem;
                 parentItem.Children.Add(item);
                 // The new child goes right after the parent's earlier children. For example, a
-                // parent at 4 with its 3rd child added puts that child at 7. This ignores
-                // grandchildren already expanded under earlier siblings.
+                // parent at 4 with its 3rd child added puts that child at 7. Children are added
+                // only on the parent's first expand, so no earlier sibling has rows below it yet.
                 this._virList.Insert(this._virList.IndexOf(parentItem) + parentItem.Children.Count, item);
             }
+        }
+        /// <summary>
+        /// The rows an item shows below it while expanded, in display order: each child, followed
+        /// by the rows below that child when it is expanded too.
+        /// </summary>
+        private List<TreeViewVM> GetShownItems(TreeViewVM item)
+        {
+            List<TreeViewVM> shownItems = new List<TreeViewVM>();
+
+            foreach (TreeViewVM child in item.Children)
+            {
+                // The null placeholder of an unread folder is no row.
+                if (child == null)
+                {
+                    continue;
+                }
+
+                shownItems.Add(child);
+                if (child.IsExpanded)
+                {
+                    shownItems.AddRange(this.GetShownItems(child));
+                }
+            }
+            return shownItems;
         }
         /// <summary>
         /// A fully checked item is returned whole, without its children. A partly checked item
@@ -438,17 +474,20 @@ namespace BackupPlan.UI.Wizard
             }
 
             ScrollViewer scrollViewer = TV_Tree.Template.FindName("_tv_scrollviewer_", this.TV_Tree) as ScrollViewer;
-            // A new Elapsed handler is added on every call and never removed, so earlier targets'
-            // handlers keep firing along with this one.
-            this._animateTime.Elapsed += (sender, e) => this.On_AnimateTimeUp(sender, e, scrollViewer);
+            // The previous call's handler is replaced, so each tick moves toward the latest target
+            // only. The timer fires on a pool thread, so the tick runs on the Dispatcher, where the
+            // scroll viewer can be read.
+            this._animateTime.Elapsed -= this._animateHandler;
+            this._animateHandler = (sender, e) => this.TV_Tree.Dispatcher.BeginInvoke(new Action(() => this.On_AnimateTimeUp(sender, e, scrollViewer)));
+            this._animateTime.Elapsed += this._animateHandler;
             // Each row is assumed to be 16 pixels high, so index 10 scrolls to offset 160.
             this._animateValue = toIndex * 16;
             this._animateTime.Enabled = true;
         }
         private void On_AnimateTimeUp(object sender, ElapsedEventArgs e ,ScrollViewer scrollViewer)
         {
-            // The timer fires on a pool thread. Scrolling is marshalled to the Dispatcher, and
-            // each tick moves at most 16 pixels toward the target.
+            // Runs on the Dispatcher; each tick moves at most 16 pixels toward the target, then the
+            // remaining gap in one step.
             double gapValue = scrollViewer.VerticalOffset - this._animateValue;
 
             if (gapValue != 0)
@@ -468,7 +507,7 @@ namespace BackupPlan.UI.Wizard
                 else
                 {
                     this.TV_Tree.Dispatcher.BeginInvoke(new Action(() => {
-                        scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + gapValue);
+                        scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - gapValue);
                     })); 
                 }
                 this.TV_Tree.Dispatcher.BeginInvoke(new Action(() => {
@@ -476,14 +515,19 @@ namespace BackupPlan.UI.Wizard
                 })); 
             }
 
-            // The animation stops once the target is reached or the view can scroll no further.
-            // The row at the target index is then selected.
-            if ((scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight) || (gapValue == 0))
+            // The animation stops once the target is reached or, scrolling down, the view can
+            // scroll no further. The row at the target index is then selected.
+            if (((gapValue < 0) && (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)) || (gapValue == 0))
             {
                int index = Convert.ToInt32(_animateValue / 16);               
                this._animateTime.Enabled = false;
 
-               this._virList[index].IsSelected = true;
+               // Rows collapsed while the view was scrolling can leave the list shorter than the
+               // target.
+               if (index < this._virList.Count)
+               {
+                   this._virList[index].IsSelected = true;
+               }
             }
         }
         #endregion        
