@@ -26,6 +26,7 @@ namespace BackupPlan.UI.Wizard
         private string _cmdKey = "";
         private List<TreeViewVM> _virList = new List<TreeViewVM>();
         private System.Timers.Timer _animateTime = new System.Timers.Timer( 1 );
+        private ElapsedEventHandler _animateHandler;
         private double _animateValue;
         private bool _bEnableAutoCheck = true;
         private PlanVM _newPlan;
@@ -64,7 +65,9 @@ namespace BackupPlan.UI.Wizard
         public override bool? On_Finish()
         {
             var treeVM = TV_Tree.SelectedItem as TreeViewVM;
-            // Needs a selected tree item; with none, treeVM is null here.
+            // With no folder selected, for example in an empty tree, the wizard stays on this page.
+            if ( treeVM == null )
+                return false;
             _newPlan.DesFolder = treeVM.FullPath;
             var planList = WizardData["PlanCollection"] as PlanCollection;
             var oldPlan = WizardData["OldPlan"] as PlanVM;
@@ -115,6 +118,11 @@ namespace BackupPlan.UI.Wizard
         {
             // 展開必然被點選
             (sender as TreeViewVM).IsSelected = true;
+            // The children are read again on every expand and collapse, so the rows shown below
+            // the node leave _virList first; AddTreeViewItem puts the new ones in while it is
+            // expanded.
+            var shownItems = GetShownItems( sender as TreeViewVM );
+            _virList.RemoveAll( new HashSet<TreeViewVM>( shownItems ).Contains );
             // 取資料
             if ( _newPlan.Target == 2 )
                 GetFtpSubTree( sender as TreeViewVM );
@@ -147,9 +155,9 @@ namespace BackupPlan.UI.Wizard
                     break;
                 index = ( index + 1 ) % _virList.Count;
                 var name = _virList[index].Name;
-                // A name shorter than the typed text makes Substring throw.
-                var startStr = name.Substring( 0 , e.Text.Length );
-                if ( 0 == String.Compare( startStr , e.Text , true ) )
+                // Only the first e.Text.Length characters are compared, so a shorter name does
+                // not match.
+                if ( 0 == String.Compare( name , 0 , e.Text , 0 , e.Text.Length , true ) )
                 {
                     AnimateScroll( index );
                     break;
@@ -169,6 +177,9 @@ namespace BackupPlan.UI.Wizard
         private void CreateFolder( string folderName )
         {
             var item = TV_Tree.SelectedItem as TreeViewVM;
+            // With no folder selected, for example in an empty tree, there is no parent to create in.
+            if ( item == null )
+                return;
             if ( _newPlan.Target == 1 )
             {
                 string path = item.FullPath + @"\" + folderName;
@@ -290,10 +301,31 @@ namespace BackupPlan.UI.Wizard
             {// 加在父層
                 newItem.Parent = parentItem;
                 parentItem.Children.Add( newItem );
-                // _virList mirrors the tree in display order: the new child goes right after the
-                // parent's existing children, e.g. third child at parent index + 3.
-                _virList.Insert( _virList.IndexOf( parentItem ) + parentItem.Children.Count , newItem );
+                // _virList mirrors the shown rows in display order: the new child goes right after
+                // the parent's existing children, e.g. third child at parent index + 3. Children
+                // of a collapsed parent are not shown.
+                if ( parentItem.IsExpanded )
+                    _virList.Insert( _virList.IndexOf( parentItem ) + parentItem.Children.Count , newItem );
             }
+        }
+
+        /// <summary>
+        /// The rows an item shows below it while expanded, in display order: each child, followed
+        /// by the rows below that child when it is expanded too.
+        /// </summary>
+        private List<TreeViewVM> GetShownItems( TreeViewVM item )
+        {
+            var shownItems = new List<TreeViewVM>();
+            foreach ( var child in item.Children )
+            {
+                // The null placeholder of an unread folder is no row.
+                if ( null == child )
+                    continue;
+                shownItems.Add( child );
+                if ( child.IsExpanded )
+                    shownItems.AddRange( GetShownItems( child ) );
+            }
+            return shownItems;
         }
 
         private void AutoExpandedAndSelect( TreeViewVM item )
@@ -305,9 +337,11 @@ namespace BackupPlan.UI.Wizard
                 {
                     item.IsSelected = true;
                 }
-                // Expands every node whose path is a prefix of the saved folder, so its ancestors
-                // open on the way down.
-                if (_newPlan.DesFolder.IndexOf(item.FullPath) == 0)
+                // Expands every node whose path is a prefix of the saved folder ending at a path
+                // separator, so its ancestors open on the way down but "a" stays shut for "ab/c".
+                if (_newPlan.DesFolder.IndexOf(item.FullPath) == 0
+                    && (item.FullPath.EndsWith(@"\") || _newPlan.DesFolder.Length <= item.FullPath.Length
+                        || @"\/".IndexOf(_newPlan.DesFolder[item.FullPath.Length]) >= 0))
                 {
                     item.IsExpanded = true;
                 }
@@ -323,12 +357,15 @@ namespace BackupPlan.UI.Wizard
             if ( toIndex >= 0 )
             {
                 var scrollViewer = TV_Tree.Template.FindName( "_tv_scrollviewer_" , TV_Tree ) as ScrollViewer;
-                // A new handler is added on every call and none is removed, so each scroll adds
-                // another handler to the timer.
-                _animateTime.Elapsed += ( object sender , ElapsedEventArgs e ) =>
+                // The previous call's handler is replaced, so each tick moves toward the latest
+                // target only. The timer fires on a pool thread, so the tick runs on the
+                // Dispatcher, where the scroll viewer can be read.
+                _animateTime.Elapsed -= _animateHandler;
+                _animateHandler = ( object sender , ElapsedEventArgs e ) =>
                 {
-                    On_AnimateTimeUp( sender , e , scrollViewer );
+                    TV_Tree.Dispatcher.BeginInvoke( new Action( () => On_AnimateTimeUp( sender , e , scrollViewer ) ) );
                 };
+                _animateTime.Elapsed += _animateHandler;
                 // 設定捲軸最終高度這樣才有合理的結果
                 _animateValue = toIndex * 16;
 
@@ -362,7 +399,7 @@ namespace BackupPlan.UI.Wizard
                 {
                     TV_Tree.Dispatcher.BeginInvoke( new Action( () =>
                     {
-                        scrollViewer.ScrollToVerticalOffset( scrollViewer.VerticalOffset + gapValue );
+                        scrollViewer.ScrollToVerticalOffset( scrollViewer.VerticalOffset - gapValue );
                     } ) );
                 }
                 // 同時修正橫捲軸歸0
@@ -372,11 +409,15 @@ namespace BackupPlan.UI.Wizard
                 } ) );
             }
             // 若還沒捲軸到定就直接平移，沒有平滑效果
-            if ( scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight || 0 == gapValue )
+            // Stops once the target is reached or, scrolling down, the view can scroll no further.
+            if ( ( gapValue < 0 && scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight ) || 0 == gapValue )
             {
                 var index = Convert.ToInt32( _animateValue / 16 );
                 _animateTime.Enabled = false;
-                _virList[index].IsSelected = true;
+                // Rows collapsed while the view was scrolling can leave the list shorter than the
+                // target.
+                if ( index < _virList.Count )
+                    _virList[index].IsSelected = true;
             }
         }
     }
