@@ -175,14 +175,22 @@ namespace BackupPlan.Tests
         {
             using (TestEnv env = new TestEnv())
             {
-                string c = Path.Combine(env.Src, "c.txt");
+                string c = Path.Combine(env.Src, "c.txt"), probe = Path.Combine(env.Src, "probe.txt");
                 int created = 0, deleted = 0;
+                bool ready = false;
                 SyncWatcher watcher = new SyncWatcher((s, e) =>
                 {
+                    if (e.FullPath == probe) ready = true;
                     if (e.FullPath == c && e.ChangeType == WatcherChangeTypes.Created) Interlocked.Increment(ref created);
                     if (e.FullPath == c && e.ChangeType == WatcherChangeTypes.Deleted) Interlocked.Increment(ref deleted);
                 }, 1000);
                 watcher.Start(new List<string> { env.Src });
+                // Mono's watcher may start a moment after Start returns; a reported probe shows it runs.
+                for (int i = 0; i < 10 && !ready; i++)
+                {
+                    File.WriteAllText(probe, i.ToString());
+                    TestEnv.Wait(() => ready, 3);
+                }
 
                 File.WriteAllText(c, "one");
                 File.Delete(c);
