@@ -164,11 +164,16 @@ namespace BackupPlan.IO
         private void On_FSW_Error(object sender, System.IO.ErrorEventArgs e)
         {
             // The flag keeps Error events that arrive during a restart from starting a second
-            // restart loop.
-            if (_bErrorProcessing == false)
+            // restart loop. It is read and set under a lock, so two watchers failing at once
+            // start one loop.
+            bool bRestart;
+            lock (_fswList)
             {
+                bRestart = (_bErrorProcessing == false);
                 _bErrorProcessing = true;
-
+            }
+            if (bRestart)
+            {
 
                 if (OnWatcherError != null)
                 {
