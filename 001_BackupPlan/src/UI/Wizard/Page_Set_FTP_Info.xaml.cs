@@ -60,12 +60,13 @@ namespace BackupPlan.UI.Wizard
             _tempPW = _newPlan.PassWord;
 
             bool bLogin = false;
+            FtpIO ftpLoginTest = _ftpLoginTest;
             Dlg_Wait waitDlg = new Dlg_Wait();
             // The login runs on a worker thread so the modal wait dialog can pump messages; the
             // thread closes the dialog through its Dispatcher when done.
             System.Threading.Thread t = new System.Threading.Thread(() =>
             {
-                bLogin = _ftpLoginTest.Login(_newPlan.IP, _newPlan.UserName, _newPlan.PassWord);
+                bLogin = ftpLoginTest.Login(_newPlan.IP, _newPlan.UserName, _newPlan.PassWord);
           
                 waitDlg.Dispatcher.Invoke(() =>
                 {
@@ -75,6 +76,11 @@ namespace BackupPlan.UI.Wizard
                     if (waitDlg.IsVisible)
                     {
                         waitDlg.Close();
+                    }
+                    // After a cancel nobody reads this login, so it is closed here.
+                    else if (bLogin)
+                    {
+                        ftpLoginTest.Logout();
                     }
                 });
             });
