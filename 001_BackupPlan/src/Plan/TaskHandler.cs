@@ -716,8 +716,8 @@ namespace BackupPlan.Plan
             _schedMonitorTimer.AutoReset = true;
             _schedMonitorTimer.Enabled = true;
             _autoEventSched.WaitOne();
-            // This is set by CloseScheduleTask, or by the timer when the due time has already
-            // passed by more than a second. A close runs no backup, so it reports no run.
+            // This is set by CloseScheduleTask, or by the timer when a REPEAT_ONCE due time has
+            // already passed by more than a second. A close runs no backup, so it reports no run.
             if (_bCloseSchedTask)
             {
                 _schedMonitorTimer.Enabled = false;
