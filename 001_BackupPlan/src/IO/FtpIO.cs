@@ -104,7 +104,6 @@ namespace BackupPlan.IO
             DirectoryInfo[] dirs = dirInfo.GetDirectories();
 
             bool? bRet = true;
-
             for (int i = 0; i < dirs.Length; i++)
             {
                 if (Do_Upload_Dir(string.Format("{0}/{1}", targetPath, dirs[i].Name),

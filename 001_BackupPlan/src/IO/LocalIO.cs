@@ -552,7 +552,7 @@ namespace BackupPlan.IO
                         Directory.CreateDirectory(pathSplit[i]);
                     }
                     Directory.SetCurrentDirectory(pathSplit[i]);
-                    // What is left is relative to the folder just entered, e.g. "c\\file.txt".
+                    // What is left is relative to the folder just entered, e.g. "c\file.txt".
                     target = string.Join("\\", pathSplit, i + 1, pathSplit.Length - i - 1);
                 }
             }
